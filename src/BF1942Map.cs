@@ -163,6 +163,9 @@ namespace HeightmapEditor
 
 		public	FalloffFactor falloff_factor;
 
+		// random offsets of the roughen and fractal edits
+		private Random random = new Random();
+
 		public BF1942Map(int width, int height, string game_type)
 		{
 			// Sizes are forced to at least 1 so the array and the averaging loops never have a
@@ -403,7 +406,7 @@ namespace HeightmapEditor
 			StringValueParser values_parser = new StringValueParser();
 
 			// build the path to the terrain.con file
-			string con_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOf("\\"));
+			string con_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
 
 			// check if a terrain.con file exists
 			if (System.IO.File.Exists(con_file_pathname + @"\Init\Terrain.con")
@@ -485,7 +488,7 @@ namespace HeightmapEditor
 		private void LoadStaticObjects(string heightmap_filename)
 		{
 			// build the path to the objects file
-			string objects_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOf("\\"));
+			string objects_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
 			
 			// load up the static objects file
 			if (System.IO.File.Exists(objects_file_pathname + @"\staticobjects.con"))
@@ -505,7 +508,7 @@ namespace HeightmapEditor
 		private void LoadGameObjects(string game_type, string heightmap_filename)
 		{
 			// build the path to the objects files
-			string objects_directory_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOf("\\"));
+			string objects_directory_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
 
 			// load up the game objects files
 			if (System.IO.File.Exists(objects_directory_pathname + @"\" + game_type + @"\controlpoints.con"))
@@ -562,23 +565,22 @@ namespace HeightmapEditor
 			// anything for editing needs to done before hand, there's no point
 			// to saving this information in the Heightmap Editor, as we'll never be
 			// able to read it.
-			string save_path = filename.Substring(0, filename.LastIndexOf("\\"));
+			string save_path = filename.Substring(0, filename.LastIndexOfAny("\\/".ToCharArray()));
 			if (!System.IO.Directory.Exists(save_path + @"\Init"))
 			{
 				System.IO.Directory.CreateDirectory(save_path + @"\Init");
 			}
-			terrain_con.WriteFile(save_path + @"\Init" + @"\terrain.con");
+			terrain_con.WriteFile(save_path + @"\Init" + @"\Terrain.con");
 
 			if (!System.IO.Directory.Exists(save_path + @"\" + game_type))
 			{
 				System.IO.Directory.CreateDirectory(save_path + @"\" + game_type);
 			}
 			static_objects.SaveObjectFile(ObjectMode.Static, save_path + @"\staticobjects.con");
-			// The file names here differ in case from the ones probed on load; Windows paths
-			// ignore case, so they still match.
-			object_objects.SaveObjectFile(ObjectMode.Spawn, save_path + @"\" + game_type +  @"\ObjectSpawns.con");
-			spawn_objects.SaveObjectFile(ObjectMode.Soldier, save_path + @"\" + game_type +  @"\SoldierSpawns.con");
-			control_objects.SaveObjectFile(ObjectMode.Control, save_path + @"\" + game_type +  @"\ControlPoints.con");
+			// The file names here are spelt as on load, since file names may be case-sensitive.
+			object_objects.SaveObjectFile(ObjectMode.Spawn, save_path + @"\" + game_type +  @"\objectspawns.con");
+			spawn_objects.SaveObjectFile(ObjectMode.Soldier, save_path + @"\" + game_type +  @"\soldierspawns.con");
+			control_objects.SaveObjectFile(ObjectMode.Control, save_path + @"\" + game_type +  @"\controlpoints.con");
 
 			return true;
 		}
@@ -1234,6 +1236,231 @@ namespace HeightmapEditor
 			if (smooth)
 			{
 				smooth_area(x, y, radius+2);
+			}
+		}
+
+		//------------------------------------------
+		// Raise, Lower And Roughen Local Area
+		//------------------------------------------
+		public void increase_area(int x, int y, ushort amount, int radius, bool smooth)
+		{
+			change_area(x, y, amount, radius, false, smooth);
+		}
+
+		public void decrease_area(int x, int y, ushort amount, int radius, bool smooth)
+		{
+			change_area(x, y, -amount, radius, false, smooth);
+		}
+
+		public void roughen_area(int x, int y, ushort amount, int radius, bool smooth)
+		{
+			change_area(x, y, amount, radius, true, smooth);
+		}
+
+		/// <summary>
+		/// Adds amount to each cell within the circle of radius, or with rough a random offset
+		/// within plus or minus amount. The amount is scaled by falloff_factor with the distance d
+		/// from the centre: Linear by 1 - d/radius, Quadratic by 1 - (d/radius)^2. The centre maps
+		/// x as set_height does.
+		/// </summary>
+		private void change_area(int x, int y, int amount, int radius, bool rough, bool smooth)
+		{
+			Vector2 oldxy = new Vector2();
+
+			x = (x-1) % this.Width;
+			if (x > heightmap_width - 1)
+			{
+				x = heightmap_width - 1;
+			}
+			else if (x < 0)
+			{
+				x = 0;
+			}
+
+			if (y > heightmap_height - 1)
+			{
+				y = heightmap_height - 1;
+			}
+			else if (y < 0)
+			{
+				y = 0;
+			}
+
+			int tx_start = x - radius;
+			if (tx_start < 0) tx_start = 0;
+			int tx_end = x + radius;
+			if (tx_end > this.Width - 1) tx_end = this.Width - 1;
+			int ty_start = y - radius;
+			if (ty_start < 0) ty_start = 0;
+			int ty_end = y + radius;
+			if (ty_end > this.Height - 1) ty_end = this.Height - 1;
+
+			for(int tx = tx_start; tx <= tx_end; tx++)
+			{
+				for(int ty = ty_start; ty <= ty_end; ty++)
+				{
+					oldxy.X = tx - x;
+					oldxy.Y = ty - y;
+
+					float d = oldxy.Length();
+					if (d <= radius)
+					{
+						float falloff = 1.0f;
+						if (falloff_factor == FalloffFactor.Linear)
+						{
+							falloff = 1 - d / radius;
+						}
+						else if (falloff_factor == FalloffFactor.Quadratic)
+						{
+							falloff = 1 - (d / radius) * (d / radius);
+						}
+
+						int change = (int)(amount * falloff);
+						if (rough)
+						{
+							change = random.Next(-change, change + 1);
+						}
+						heightmap_data[tx, ty] = clamp_height(heightmap_data[tx, ty] + change);
+					}
+				}
+			}
+
+			if (smooth)
+			{
+				smooth_area(x, y, radius+2);
+			}
+		}
+
+		//------------------------------------------
+		// Raise, Lower And Roughen The Terrain
+		//------------------------------------------
+		public void increase_all(ushort amount)
+		{
+			change_all(amount, false);
+		}
+
+		public void decrease_all(ushort amount)
+		{
+			change_all(-amount, false);
+		}
+
+		public void roughen_all(ushort amount, bool smooth)
+		{
+			change_all(amount, true);
+
+			if (smooth)
+			{
+				smooth_all();
+			}
+		}
+
+		/// <summary>
+		/// Adds amount to every cell, or with rough a random offset within plus or minus amount.
+		/// </summary>
+		private void change_all(int amount, bool rough)
+		{
+			for(int x = 0; x < this.Width; x++)
+			{
+				for(int y = 0; y < this.Height; y++)
+				{
+					int change = amount;
+					if (rough)
+					{
+						change = random.Next(-amount, amount + 1);
+					}
+					heightmap_data[x, y] = clamp_height(heightmap_data[x, y] + change);
+				}
+			}
+		}
+
+		private ushort clamp_height(int height)
+		{
+			if (height < 0) height = 0;
+			if (height > 65535) height = 65535;
+			return (ushort)height;
+		}
+
+		//---------------------------
+		// Fractal Terrain
+		//---------------------------
+		/// <summary>
+		/// Replaces the terrain with a diamond-square surface whose heights span height_factor
+		/// percent of the 16-bit range from 0. Each finer level is displaced by hilliness_factor
+		/// percent of the one before: 0 leaves the map flat at 0, 100 makes it very pointy. The
+		/// surface is built on the smallest grid of 2^n+1 cells a side that covers the map, and the
+		/// map takes its top left corner.
+		/// </summary>
+		public void fractal_all(int height_factor, int hilliness_factor, bool smooth)
+		{
+			int size = 1;
+			while (size < heightmap_width - 1 || size < heightmap_height - 1) size *= 2;
+
+			double[,] grid = new double[size + 1, size + 1];
+			double roughness = hilliness_factor / 100.0;
+			double scale = roughness;
+
+			grid[0, 0] = scale * (random.NextDouble() * 2 - 1);
+			grid[size, 0] = scale * (random.NextDouble() * 2 - 1);
+			grid[0, size] = scale * (random.NextDouble() * 2 - 1);
+			grid[size, size] = scale * (random.NextDouble() * 2 - 1);
+
+			for(int step = size; step > 1; step /= 2)
+			{
+				int half = step / 2;
+				scale *= roughness;
+
+				// diamond step: the centre of each square gets the mean of its corners
+				for(int x = half; x < size; x += step)
+				{
+					for(int y = half; y < size; y += step)
+					{
+						grid[x, y] = (grid[x-half, y-half] + grid[x+half, y-half] + grid[x-half, y+half] + grid[x+half, y+half]) / 4
+							+ scale * (random.NextDouble() * 2 - 1);
+					}
+				}
+
+				// square step: the middle of each edge gets the mean of its neighbours in the grid
+				for(int x = 0; x <= size; x += half)
+				{
+					for(int y = (x + half) % step; y <= size; y += step)
+					{
+						double sum = 0;
+						int num = 0;
+						if (x >= half) { sum += grid[x-half, y]; num++; }
+						if (x + half <= size) { sum += grid[x+half, y]; num++; }
+						if (y >= half) { sum += grid[x, y-half]; num++; }
+						if (y + half <= size) { sum += grid[x, y+half]; num++; }
+						grid[x, y] = sum / num + scale * (random.NextDouble() * 2 - 1);
+					}
+				}
+			}
+
+			double min = double.MaxValue, max = double.MinValue;
+			for(int x = 0; x < heightmap_width; x++)
+			{
+				for(int y = 0; y < heightmap_height; y++)
+				{
+					if (grid[x, y] < min) min = grid[x, y];
+					if (grid[x, y] > max) max = grid[x, y];
+				}
+			}
+
+			// a flat surface has no range to stretch and stays at 0
+			double range = max - min;
+			if (range == 0) range = 1;
+			double span = 65535.0 * height_factor / 100;
+
+			for(int x = 0; x < heightmap_width; x++)
+			{
+				for(int y = 0; y < heightmap_height; y++)
+				{
+					heightmap_data[x, y] = clamp_height((int)Math.Round((grid[x, y] - min) / range * span));
+				}
+			}
+
+			if (smooth)
+			{
+				smooth_all();
 			}
 		}
 

@@ -353,10 +353,35 @@ namespace HeightmapEditor
 		{
 			string filename = model_directory + "\\" + model_name + ".sm";
 
+			BF1942ModelData new_model_data = new BF1942ModelData();
+
+			if (!model_data.Contains(model_name) && ReadModelFile(filename, new_model_data, scale_factor, zdelta_factor, worldsize, width, height))
+			{
+				if (!LoadResourceFile(ref new_model_data, model_name))
+				{
+					return false;
+				}
+
+				model_data.Add(model_name, new_model_data);
+			}
+			else
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+		/// <summary>
+		/// Reads a mesh file into new_model_data, scaled into editor space. Answers false when the
+		/// file is missing or malformed; the .rs resource step is left to the caller.
+		/// </summary>
+		internal static bool ReadModelFile(string filename, BF1942ModelData new_model_data, float scale_factor, float zdelta_factor, int worldsize, int width, int height)
+		{
 			FileStream filestream;
 			BinaryReader reader;
 
-			if (File.Exists(filename) && !model_data.Contains(model_name))
+			if (File.Exists(filename))
 			{
 				filestream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
 				reader = new BinaryReader(filestream);
@@ -397,8 +422,6 @@ namespace HeightmapEditor
 
 				for (int i = 0; i < 1; i++)
 				{
-					BF1942ModelData new_model_data = new BF1942ModelData();
-
 					new_model_data.total_verts = 0;
 					new_model_data.total_indices = 0;
 
@@ -521,15 +544,6 @@ namespace HeightmapEditor
 							new_model_data.indices[current_index++] = (ushort)vertex_index;
 						}
 					}
-
-					if (!LoadResourceFile(ref new_model_data, model_name))
-					{
-						reader.Close();
-						filestream.Close();
-						return false;
-					}
-
-					model_data.Add(model_name, new_model_data);
 				}
 
 				reader.Close();

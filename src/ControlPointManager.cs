@@ -30,6 +30,9 @@ namespace HeightmapEditor
 		{
 			this.main_filename     = main_filename;
 			this.template_filename = template_filename;
+
+			LoadTemplateFile(template_filename);
+			LoadMainFile(main_filename);
 		}
 
 		public object Clone()
@@ -144,8 +147,16 @@ namespace HeightmapEditor
 		}
 
 
+		/// <summary>
+		/// Hands each "Object.create" block of the main file to AddControlPointPlacement.
+		/// </summary>
 		private void LoadMainFile(string filename)
 		{
+			ObjectsFile main_file = new ObjectsFile(filename);
+			for(int i = 0; i < main_file.num_objects(); i++)
+			{
+				AddControlPointPlacement(main_file[i]);
+			}
 		}
 
 		/// <summary>
@@ -179,9 +190,17 @@ namespace HeightmapEditor
 			}
 		}
 
+		/// <summary>
+		/// Keeps the placement and returns true, or returns false for a null table.
+		/// </summary>
 		public bool AddControlPointPlacement(Hashtable cp_information)
 		{
-			return false;
+			if(cp_information != null){
+				placement.Add(cp_information);
+				return true;
+			} else {
+				return false;
+			}
 		}
 	}
 }

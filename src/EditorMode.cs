@@ -16,7 +16,7 @@ namespace HeightmapEditor
 	}
 
 	public enum FileType {
-		BF1942 = 0,
+		Raw16Bit = 0,
 		Raw8Bit = 1,
 		Bitmap = 2,
 	}
@@ -26,6 +26,7 @@ namespace HeightmapEditor
 		Spawn = 1,
 		Soldier = 2,
 		Control = 3,
+		FileEditor = 4,
 	}
 
 	public enum ObjectTool

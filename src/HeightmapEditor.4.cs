@@ -173,7 +173,7 @@ namespace HeightmapEditor
 				LoadForm x = new LoadForm();
 				if(x.ShowDialog() == DialogResult.OK)
 				{
-					CreateHeightmap(null, x.x_size, x.y_size, FileType.BF1942);
+					CreateHeightmap(null, x.x_size, x.y_size, FileType.Raw16Bit);
 				}
 			}
 		}
@@ -208,7 +208,7 @@ namespace HeightmapEditor
 				if(x.ShowDialog() == DialogResult.OK)
 				{
 					status_bar_status.Text = "Loading...";
-					CreateHeightmap(openFileDialog.FileName, x.x_size, x.y_size, FileType.BF1942);
+					CreateHeightmap(openFileDialog.FileName, x.x_size, x.y_size, FileType.Raw16Bit);
 					status_bar_status.Text = "Ready";
 				}
 			}
@@ -724,6 +724,177 @@ namespace HeightmapEditor
 							}
 						}
 						last_misc_ticks = DateTime.Now.Ticks;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// A press starts what mouse_move_handler continues: the right button turns the view and
+		/// the left button edits with the current tool. Tools that act on the press alone take
+		/// their own undo step and clear set_undopoint, so a drag after them adds no second one.
+		/// </summary>
+		private void mouse_down_handler(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			if(e.Button == MouseButtons.Right)
+			{
+				right_mb_down = true;
+				right_mouse_x = e.X;
+				right_mouse_y = e.Y;
+			}
+			else if(e.Button == MouseButtons.Left)
+			{
+				left_mb_down = true;
+				left_mouse_x = e.X;
+				left_mouse_y = e.Y;
+				set_undopoint = true;
+				flatten_height_set = false;
+
+				Point p = new Point(0,0);
+				if(current_mode == EditorMode.Terrain)
+				{
+					// The brush tools paint as the mouse moves; the others act on the press.
+					if(pick_closest_triangle(e.X, e.Y, ref p))
+					{
+						if(current_terrain_tool == TerrainTool.Vertex)
+						{
+							selected_point = p;
+							display_selector(p.X, p.Y, (int)information_time);
+						}
+						else if(current_terrain_tool == TerrainTool.SetHeight)
+						{
+							ManualHeight dialog = new ManualHeight(map[p.X, p.Y]);
+							if(dialog.ShowDialog() == DialogResult.OK)
+							{
+								// Converted back to a raw sample as Flatten does in edit_all_terrain.
+								int new_height = (int)(dialog.TerrainHeight / (map.yScale / 256.0));
+								if(new_height >= 65535)
+								{
+									new_height = 65535;
+								}
+								else if(new_height < 0)
+								{
+									new_height = 0;
+								}
+								undo_set_mark();
+								set_undopoint = false;
+								map.set_height(p.X, p.Y, (ushort)new_height, radius_factor, auto_smooth);
+								edit_set_buffer_updates(p.X, p.Y);
+							}
+						}
+						else if(current_terrain_tool == TerrainTool.Info)
+						{
+							display_selector(p.X, p.Y, (int)information_time);
+						}
+					}
+				}
+				else if(current_mode == EditorMode.Objects)
+				{
+					ObjectsFile objects = new ObjectsFile();
+					if(current_object_mode == ObjectMode.Static)
+					{
+						objects = map.static_objects;
+					}
+					else if(current_object_mode == ObjectMode.Spawn)
+					{
+						objects = map.object_objects;
+					}
+					else if(current_object_mode == ObjectMode.Soldier)
+					{
+						objects = map.spawn_objects;
+					}
+					else if(current_object_mode == ObjectMode.Control)
+					{
+						objects = map.control_objects;
+					}
+
+					if(current_object_tool == ObjectTool.Selector)
+					{
+						// With Control held the pick is added to the selection, else it replaces
+						// it; a click on nothing clears it.
+						int[] picked = pick_closest_object(e.X, e.Y, objects, true);
+						if(picked == null || !control_pressed)
+						{
+							UnselectAllObjects(false);
+						}
+						if(picked != null)
+						{
+							foreach(int id in picked)
+							{
+								SelectObject(id, false);
+							}
+						}
+						CreateObjectSelectorVertexBuffer();
+					}
+					else if(current_object_tool == ObjectTool.Clone)
+					{
+						// The first click takes the object to copy, each later one places a copy
+						// on the clicked cell. A position is the inverse of the mapping the
+						// object buffers use.
+						if(object_clone_id == -1)
+						{
+							object_clone_id = pick_closest_object(e.X, e.Y, false, objects);
+						}
+						else if(pick_closest_triangle(e.X, e.Y, ref p))
+						{
+							undo_set_mark();
+							set_undopoint = false;
+							Hashtable copy = (Hashtable)objects[object_clone_id].Clone();
+							copy["absolutePosition"] = new Vector3(map.WorldSize - p.X * (float)map.WorldSize / map.Width, map[p.X, p.Y], p.Y * (float)map.WorldSize / map.Height);
+							map.AddObject(current_object_mode, copy);
+							CreateObjectVertexBuffer();
+						}
+					}
+					else if(current_object_tool == ObjectTool.Add)
+					{
+						if(objects.num_objects() == 0)
+						{
+							MessageBox.Show("No Objects Loaded - Could not add");
+						}
+						else if(pick_closest_triangle(e.X, e.Y, ref p))
+						{
+							// The dialog lists the first object of each type.
+							ArrayList types = new ArrayList();
+							ArrayList type_ids = new ArrayList();
+							for(int i=0; i<objects.num_objects(); ++i)
+							{
+								if(!types.Contains(objects[i]["ObjectType"]))
+								{
+									types.Add(objects[i]["ObjectType"]);
+									type_ids.Add(i);
+								}
+							}
+							SelectObject dialog = new SelectObject((int[])type_ids.ToArray(typeof(int)), objects, false);
+							if(dialog.ShowDialog() == DialogResult.OK && dialog.GetSelectedObjects != null)
+							{
+								undo_set_mark();
+								set_undopoint = false;
+								// A new object has no line in a file yet; AddObject gives it
+								// no rotation and a scale of 1.
+								Hashtable new_object = new Hashtable();
+								new_object.Add("ObjectType", objects[dialog.GetSelectedObjects[0]]["ObjectType"]);
+								new_object.Add("LineNumber", 0);
+								new_object.Add("absolutePosition", new Vector3(map.WorldSize - p.X * (float)map.WorldSize / map.Width, map[p.X, p.Y], p.Y * (float)map.WorldSize / map.Height));
+								map.AddObject(current_object_mode, new_object);
+								CreateObjectVertexBuffer();
+							}
+						}
+					}
+					else if(current_object_tool == ObjectTool.Manual)
+					{
+						int id = pick_closest_object(e.X, e.Y, false, objects);
+						if(id != -1)
+						{
+							Vector3 object_position = (Vector3)objects[id]["absolutePosition"];
+							ManualHeight dialog = new ManualHeight(object_position.Y);
+							if(dialog.ShowDialog() == DialogResult.OK)
+							{
+								undo_set_mark();
+								set_undopoint = false;
+								map.MoveObject(current_object_mode, id, 0.0f, dialog.TerrainHeight - object_position.Y, 0.0f);
+								CreateObjectVertexBuffer();
+							}
+						}
 					}
 				}
 			}

@@ -113,7 +113,7 @@ namespace HeightmapEditor
 			// backslash, so File.Exists fails and the slot is left null.
 			string root_dir = "";
 			if(map.FileName != null)
-				root_dir = map.FileName.Substring(0, map.FileName.LastIndexOf("\\"));
+				root_dir = map.FileName.Substring(0, map.FileName.LastIndexOfAny("\\/".ToCharArray()));
 
 			// The tile grid is NumTextureSegments by NumTextureSegments. The file number of a tile
 			// is its index minus the map's texture offset, so with a TextureXOffset of 2, slot i =
@@ -404,6 +404,46 @@ namespace HeightmapEditor
 
                     model_manager.UpdateModelVertexData(buffer, pos, rotation, scale);
 				}
+			}
+		}
+		/// <summary>
+		/// Gives every static object a model through the model manager, or else a box in the
+		/// shared buffer of its chunk. Boxes are packed at the front of each chunk, as
+		/// UpdateDefaultStaticObjectsVertexBuffer writes their vertices, and use the corner
+		/// numbering of the soldier boxes.
+		/// </summary>
+		private void UpdateStaticObjectsVertexBuffer() {
+			// Corner offsets of the bottom and side faces, then of the textured top face.
+			short[] box_indices = new short[] { 0, 2, 1, 2, 3, 1, 5, 1, 7, 1, 3, 7, 4, 6, 0, 0, 6, 2, 0, 1, 4, 4, 1, 5, 2, 6, 3, 6, 7, 3 };
+			short[] top_indices = new short[] { 4, 5, 6, 6, 5, 7 };
+
+			for(int i = 0; i < num_buffers; i++) {
+				num_static_triangles[i] = 0;
+				int last_static_object = ((i + 1) * buffer_size);
+				if(last_static_object > map.num_static_objects())
+					last_static_object = map.num_static_objects();
+
+				for(int j = i * buffer_size; j < last_static_object; j++) {
+					Hashtable h = (Hashtable)map.static_objects[j];
+
+					if(object_render_mode != 4 && model_manager.Contains((string)h["ObjectType"])) {
+						// The model's id lets UpdateDetailStaticObjectsVertexBuffer move it later.
+						h["vertex_buffer"] = model_manager.AddModel((string)h["ObjectType"], (Vector3)h["absolutePosition"], (Vector3)h["rotation"], (Vector3)h["geometry.scale"]);
+						num_static_detailed++;
+					}
+					else {
+						h.Remove("vertex_buffer");
+						for(int k = 0; k < 30; k++)
+							object_static_indices[i][num_static_triangles[i] * 30 + k] = (short)(num_static_triangles[i] * 8 + box_indices[k]);
+						for(int k = 0; k < 6; k++)
+							object_static_texture_indices[i][num_static_triangles[i] * 6 + k] = (short)(num_static_triangles[i] * 8 + top_indices[k]);
+						num_static_triangles[i]++;
+					}
+				}
+
+				object_static_index_buffer[i].SetData(object_static_indices[i], 0, LockFlags.None);
+				object_static_texture_index_buffer[i].SetData(object_static_texture_indices[i], 0, LockFlags.None);
+				UpdateDefaultStaticObjectsVertexBuffer(i);
 			}
 		}
 		/// <summary>

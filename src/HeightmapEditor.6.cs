@@ -6,7 +6,6 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
 
-using BF1942_Tools;
 
 namespace HeightmapEditor
 {

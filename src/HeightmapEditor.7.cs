@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.Direct3D;
-using Microsoft.DirectX.Direct3DX;
 using System.Threading;
 using System.Drawing.Imaging;
 using Microsoft.Win32;
@@ -28,7 +27,7 @@ namespace HeightmapEditor
 				int test = 0;
 				// Each object mode picks the objects file the selection indices refer to and a box
 				// color. Soldier boxes are drawn black and all others white.
-				if (current_object_mode == ObjectMode.StaticObject) {
+				if (current_object_mode == ObjectMode.Static) {
 					objects_file = map.static_objects;
 					test = Color.White.ToArgb();
 				} else if (current_object_mode == ObjectMode.Spawn) {
@@ -75,7 +74,7 @@ namespace HeightmapEditor
 
 					// Only static objects whose type is in model_manager use per-type bounding box
 					// data. Setting object_render_mode to 4 forces the fixed-size cube below.
-					if (object_render_mode != 4 && current_object_mode == ObjectMode.StaticObject && model_manager.Contains((string)hash_obj["ObjectType"])) {
+					if (object_render_mode != 4 && current_object_mode == ObjectMode.Static && model_manager.Contains((string)hash_obj["ObjectType"])) {
 						//if we don't have any bounding box data for this one, just skip it....
 						if (!object_bbdata.Contains((string)hash_obj["ObjectType"])) continue;
 						// The bounding box extents are scaled by the object's scale and converted
@@ -90,7 +89,7 @@ namespace HeightmapEditor
 						point6 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
 						point7 = new Vector3(temp.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
 						point8 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-					} else if (current_object_mode == ObjectMode.StaticObject) {
+					} else if (current_object_mode == ObjectMode.Static) {
 						point4 = new Vector3(-0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
 						point3 = new Vector3(0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
 						point2 = new Vector3(-0.15f * scale_factor, 0.15f * scale_factor, -0.15f * scale_factor);

@@ -11,8 +11,8 @@ namespace HeightmapEditor
 {
 	public partial class HeightmapEditor : System.Windows.Forms.Form
 	{
-		private static float scale_factor = 8.0f;
-		private static float zdelta_factor = 2.0f;
+		private float scale_factor = 8.0f;
+		private float zdelta_factor = 2.0f;
 		private static int editing_height_factor = 128;
 
 		/// <summary>
@@ -233,6 +233,47 @@ namespace HeightmapEditor
 			//update the terrain vertex buffer
 			MoveCamera(0.0f, 0.0f, 0.0f);
 			CreateTerrainVertexBuffer();
+		}
+
+		/// <summary>
+		/// Applies one dab of a brush tool at the cell, with the brush size and the same step as
+		/// edit_all_terrain; Flatten sets the area to flatten_height. Only the touched chunks are
+		/// rebuilt.
+		/// </summary>
+		private void edit_paint_terrain(int x, int y, TerrainTool tool)
+		{
+			int increment = editing_height_factor;
+			if (shift_pressed)
+			{
+				increment /= 4;
+			}
+
+			if (tool == TerrainTool.Increase)
+			{
+				map.increase_area(x, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
+			}
+			else if (tool == TerrainTool.Decrease)
+			{
+				map.decrease_area(x, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
+			}
+			else if (tool == TerrainTool.Smooth)
+			{
+				map.smooth_area(x, y, radius_factor);
+			}
+			else if (tool == TerrainTool.Sharpen)
+			{
+				map.sharpen_area(x, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
+			}
+			else if (tool == TerrainTool.Flatten)
+			{
+				map.set_height(x, y, flatten_height, radius_factor, auto_smooth);
+			}
+			else if (tool == TerrainTool.Roughen)
+			{
+				map.roughen_area(x, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
+			}
+
+			edit_set_buffer_updates(x, y);
 		}
 
 		#endregion
@@ -695,7 +736,7 @@ namespace HeightmapEditor
 
 			// The model's own bounding box is used only when object_render_mode is not 4, the mode
 			// is Objects and a model for the type is loaded. Otherwise fixed boxes follow.
-			if ((object_render_mode != 4) && (mode == ObjectMode.Objects) && (model_manager.Contains((string)spawn["ObjectType"])))
+			if ((object_render_mode != 4) && (mode == ObjectMode.Static) && (model_manager.Contains((string)spawn["ObjectType"])))
 			{
 				if (object_bbdata.Contains((string)spawn["ObjectType"]))
 				{
@@ -718,7 +759,7 @@ namespace HeightmapEditor
 					return false;
 				}
 			}
-			else if (mode == ObjectMode.Objects)
+			else if (mode == ObjectMode.Static)
 			{
 				// Objects and Spawn boxes are centred on the position. Control and Soldier boxes
 				// start at the position and rise upward from it.

@@ -6,7 +6,6 @@ namespace HeightmapEditor {
     using System.Resources;
     using System.Drawing;
     using System.Drawing.Imaging;
-    using System.Drawing.Drawing2D;
     using System.Threading;
     using Microsoft.DirectX;
     using Microsoft.DirectX.Direct3D;
@@ -372,6 +371,97 @@ namespace HeightmapEditor {
         private StringValueParser parser;
 
         private string error_message;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Reads the settings (a default for each key that is missing), builds the window from
+        /// them and starts on a blank 256x256 map. The Direct3D device is made later, by
+        /// InitializeGraphics.
+        /// </summary>
+        public HeightmapEditor() {
+            configuration = new ConfigurationManager(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(HeightmapEditor).Assembly.Location), "HeightmapEditor.cfg"));
+            default_setting("editing_speed", 5);
+            default_setting("level_of_detail", 4);
+            default_setting("solid_render_mode", 1);
+            default_setting("falloff_factor", 3);
+            default_setting("object_render_mode", 1);
+            default_setting("information_time", 30m);
+            default_setting("background_color", Color.Black);
+            default_setting("wireframe_color", Color.White);
+            default_setting("osd_position_checked", true);
+            default_setting("osd_framerate_checked", true);
+            default_setting("osd_tool_checked", true);
+            default_setting("osd_mode_checked", true);
+            default_setting("auto_smooth", false);
+            default_setting("display_water", false);
+            default_setting("display_static", true);
+            default_setting("display_spawns", true);
+            default_setting("display_control", true);
+            default_setting("display_objects", true);
+            default_setting("game_type", "conquest");
+            default_setting("form_width", 800);
+            default_setting("form_height", 600);
+            default_setting("form_x_position", 0);
+            default_setting("form_y_position", 0);
+            default_setting("form_state", FormWindowState.Normal);
+
+            InitializeComponent();
+
+            update_options();
+            osd_display_position = options_menu_osd_position.Checked = (bool)configuration.GetValue("osd_position_checked");
+            osd_display_framerate = options_menu_osd_framerate.Checked = (bool)configuration.GetValue("osd_framerate_checked");
+            osd_display_tool = options_menu_osd_tool.Checked = (bool)configuration.GetValue("osd_tool_checked");
+            osd_display_mode = options_menu_osd_mode.Checked = (bool)configuration.GetValue("osd_mode_checked");
+            auto_smooth = options_menu_autosmooth.Checked = (bool)configuration.GetValue("auto_smooth");
+            render_water = options_menu_rendering_water.Checked = (bool)configuration.GetValue("display_water");
+            display_static = (bool)configuration.GetValue("display_static");
+            display_spawns = (bool)configuration.GetValue("display_spawns");
+            display_control = (bool)configuration.GetValue("display_control");
+            display_objects = (bool)configuration.GetValue("display_objects");
+            update_objects_menu();
+            game_type = (string)configuration.GetValue("game_type");
+            update_gametype_menu();
+            increment_factor = 1;
+            radius_factor = 1;
+            update_size_context();
+
+            // The saved state is read first, since each change of size or place saves it again.
+            FormWindowState state = (FormWindowState)configuration.GetValue("form_state");
+            Location = new Point((int)configuration.GetValue("form_x_position"), (int)configuration.GetValue("form_y_position"));
+            Size = new Size((int)configuration.GetValue("form_width"), (int)configuration.GetValue("form_height"));
+            WindowState = state;
+
+            // InitializeInput enables the timer once the keyboard is acquired.
+            keyboard_timer = new System.Windows.Forms.Timer(components);
+            keyboard_timer.Interval = 10;
+            keyboard_timer.Tick += new EventHandler(keyboard_tick);
+
+            large_font_manager = new D3DXFontManager("Arial", FontStyle.Bold, 14);
+            small_font_manager = new D3DXFontManager("Arial", FontStyle.Regular, 10);
+            parser = new StringValueParser();
+            undo_manager = new ArrayList();
+            undo_manager.Capacity = 10;
+            redo_manager = new ArrayList();
+            redo_manager.Capacity = 10;
+            object_selector = new ArrayList();
+            present_parameters = new PresentParameters();
+            terrain_fill_mode = FillMode.Solid;
+            // 4096 objects of 8 vertices each keep every vertex index within a 16-bit index.
+            buffer_size = 4096;
+
+            CreateHeightmap(null, 256, 256, FileType.Raw16Bit);
+        }
+
+        /// <summary>
+        /// Stores value under key only when the settings do not hold the key yet.
+        /// </summary>
+        private void default_setting(string key, object value) {
+            if (!configuration.Contains(key))
+                configuration.SetValue(key, value);
+        }
 
         #endregion
 
