@@ -529,6 +529,8 @@ namespace HeightmapEditor
 						// selects the brush tool, and key 7 (Fractal) has no brush mapping.
 						if(shift_pressed)
 						{
+							// One undo step for the whole-map edit, as the menu takes.
+							undo_set_mark();
 							if(key_state[Key.D1])
 							{
 								edit_all_terrain(TerrainTool.Increase);
@@ -584,7 +586,7 @@ namespace HeightmapEditor
 							{
 								current_terrain_tool = TerrainTool.Roughen;
 							}
-							update_toolbar();
+							update_terrain_toolbar();
 						}
 						last_misc_ticks = DateTime.Now.Ticks;
 					}

@@ -698,6 +698,9 @@ namespace HeightmapEditor
 			else
 				this.map.falloff_factor = FalloffFactor.Quadratic;
 
+			// Nothing is drawn until ResetGraphics has rebuilt the buffers for the new map.
+			pause = true;
+
 			// Undo and redo history refers to the old map and is dropped.
 			undo_remove_all();
 			redo_remove_all();

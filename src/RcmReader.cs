@@ -18,7 +18,7 @@ namespace HeightmapEditor {
 				// Only lines holding " = " after their first character are stored. Blank lines and
 				// all other lines are skipped.
 				if(value.IndexOf(" = ") > 0 && value.Length > 0){
-					string[] values = value.Split(" = ".ToCharArray(),2);
+					string[] values = value.Split(new string[] { " = " }, 2, StringSplitOptions.None);
 					SetValue(values[0],values[1]);
 				}
 			}

@@ -24,15 +24,11 @@ namespace Microsoft.DirectX
 
 namespace Microsoft.DirectX.Direct3D
 {
+	/// <summary>
+	/// Never thrown here: this device is never lost.
+	/// </summary>
 	public class DeviceLostException : DirectXException
 	{
-		public DeviceLostException()
-		{
-		}
-
-		public DeviceLostException(string message) : base(message)
-		{
-		}
 	}
 }
 
@@ -40,10 +36,6 @@ namespace Microsoft.DirectX.DirectInput
 {
 	public class InputException : DirectXException
 	{
-		public InputException()
-		{
-		}
-
 		public InputException(string message) : base(message)
 		{
 		}

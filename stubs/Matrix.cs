@@ -169,13 +169,5 @@ namespace Microsoft.DirectX
 			result.M41 = (float)a[3, 0]; result.M42 = (float)a[3, 1]; result.M43 = (float)a[3, 2]; result.M44 = (float)a[3, 3];
 			return result;
 		}
-
-		public override string ToString()
-		{
-			return "[" + M11 + " " + M12 + " " + M13 + " " + M14 + "; "
-				+ M21 + " " + M22 + " " + M23 + " " + M24 + "; "
-				+ M31 + " " + M32 + " " + M33 + " " + M34 + "; "
-				+ M41 + " " + M42 + " " + M43 + " " + M44 + "]";
-		}
 	}
 }

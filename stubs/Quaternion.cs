@@ -53,10 +53,5 @@ namespace Microsoft.DirectX
 				a.W * b.Z + a.X * b.Y - a.Y * b.X + a.Z * b.W,
 				a.W * b.W - a.X * b.X - a.Y * b.Y - a.Z * b.Z);
 		}
-
-		public override string ToString()
-		{
-			return "X: " + X + " Y: " + Y + " Z: " + Z + " W: " + W;
-		}
 	}
 }

@@ -19,19 +19,9 @@ namespace Microsoft.DirectX
 			return (float)Math.Sqrt(X * X + Y * Y);
 		}
 
-		public static Vector2 operator +(Vector2 left, Vector2 right)
-		{
-			return new Vector2(left.X + right.X, left.Y + right.Y);
-		}
-
 		public static Vector2 operator -(Vector2 left, Vector2 right)
 		{
 			return new Vector2(left.X - right.X, left.Y - right.Y);
-		}
-
-		public override string ToString()
-		{
-			return "X: " + X + " Y: " + Y;
 		}
 	}
 }

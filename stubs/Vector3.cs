@@ -83,25 +83,5 @@ namespace Microsoft.DirectX
 		{
 			return new Vector3(left.X - right.X, left.Y - right.Y, left.Z - right.Z);
 		}
-
-		public static Vector3 operator -(Vector3 vector)
-		{
-			return new Vector3(-vector.X, -vector.Y, -vector.Z);
-		}
-
-		public static Vector3 operator *(Vector3 vector, float scale)
-		{
-			return new Vector3(vector.X * scale, vector.Y * scale, vector.Z * scale);
-		}
-
-		public static Vector3 operator *(float scale, Vector3 vector)
-		{
-			return vector * scale;
-		}
-
-		public override string ToString()
-		{
-			return "X: " + X + " Y: " + Y + " Z: " + Z;
-		}
 	}
 }

@@ -47,10 +47,20 @@ namespace HeightmapEditor.Tests
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			if (!keep_settings && File.Exists(config)) File.Delete(config);
+			// An exception in a paint or timer handler fails the test at Dispose, where the
+			// program would end, instead of hanging in Mono's error dialog.
+			Application.ThreadException += record;
 			Form = new HeightmapEditor();
 			Assert.True(Form.InitializeGraphics());
 			Form.Show();
 			Application.DoEvents();
+		}
+
+		private Exception thrown;
+
+		private void record(object sender, ThreadExceptionEventArgs e)
+		{
+			if (thrown == null) thrown = e.Exception;
 		}
 
 		public BF1942Map Map { get { return (BF1942Map)Get("map"); } }
@@ -171,6 +181,8 @@ namespace HeightmapEditor.Tests
 			Form.Close();
 			Form.Dispose();
 			Application.DoEvents();
+			Application.ThreadException -= record;
+			if (thrown != null) throw new Exception("Unhandled in the editor's window", thrown);
 		}
 	}
 }
