@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -308,25 +307,14 @@ namespace HeightmapEditor.Tests
 		static void Hold(Editor e, params string[] keys)
 		{
 			e.Set("last_misc_ticks", 0L);
-			Xdotool("keydown " + string.Join(" ", keys));
+			Editor.Xdotool("keydown " + string.Join(" ", keys));
 			try
 			{
 				e.Call("keyboard_tick", null, EventArgs.Empty);
 			}
 			finally
 			{
-				Xdotool("keyup " + string.Join(" ", keys));
-			}
-		}
-
-		static void Xdotool(string arguments)
-		{
-			ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments);
-			start.UseShellExecute = false;
-			using (Process process = Process.Start(start))
-			{
-				process.WaitForExit();
-				Assert.Equal(0, process.ExitCode);
+				Editor.Xdotool("keyup " + string.Join(" ", keys));
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -173,6 +174,20 @@ namespace HeightmapEditor.Tests
 				Type(dialog, field, text);
 				Press(DialogResult.OK)(dialog);
 			};
+		}
+
+		/// <summary>
+		/// Presses or releases keys on the X display, which the DirectInput stand-in reads.
+		/// </summary>
+		public static void Xdotool(string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments);
+			start.UseShellExecute = false;
+			using (Process process = Process.Start(start))
+			{
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
 		}
 
 		public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -300,14 +299,14 @@ namespace HeightmapEditor.Tests
 
 					AnswerDialog(key);
 					e.Set("last_misc_ticks", 0L);
-					Xdotool("keydown shift " + key);
+					Editor.Xdotool("keydown shift " + key);
 					try
 					{
 						e.Call("keyboard_tick", null, EventArgs.Empty);
 					}
 					finally
 					{
-						Xdotool("keyup shift " + key);
+						Editor.Xdotool("keyup shift " + key);
 					}
 					Assert.NotEqual(before, Heights(e.Map));
 					e.Click("edit_menu_undo_Click");
@@ -331,17 +330,6 @@ namespace HeightmapEditor.Tests
 					Editor.Type(dialog, "textbox_hilliness", "70");
 					Editor.Press(DialogResult.OK)(dialog);
 				});
-			}
-		}
-
-		static void Xdotool(string arguments)
-		{
-			ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments);
-			start.UseShellExecute = false;
-			using (Process process = Process.Start(start))
-			{
-				process.WaitForExit();
-				Assert.Equal(0, process.ExitCode);
 			}
 		}
 
