@@ -88,8 +88,18 @@ namespace Microsoft.DirectX.DirectInput
 			}
 		}
 
+		private Control foreground_window;
+
+		/// <summary>
+		/// With Foreground, the keys are read only while no other form of the program is active
+		/// over the window, such as a dialog it shows.
+		/// </summary>
 		public void SetCooperativeLevel(Control window, CooperativeLevelFlags flags)
 		{
+			if((flags & CooperativeLevelFlags.Foreground) != 0)
+			{
+				foreground_window = window;
+			}
 		}
 
 		public void Acquire()
@@ -101,10 +111,14 @@ namespace Microsoft.DirectX.DirectInput
 		}
 
 		/// <summary>
-		/// The keys held on the X server's keyboard right now, whichever window has the focus.
+		/// The keys held on the X server's keyboard right now.
 		/// </summary>
 		public KeyboardState GetCurrentKeyboardState()
 		{
+			if(foreground_window != null && Form.ActiveForm != null && Form.ActiveForm != foreground_window.FindForm())
+			{
+				throw new InputException("The keyboard's window is in the background.");
+			}
 			bool[] pressed = new bool[256];
 			lock(display_lock)
 			{
