@@ -222,11 +222,7 @@ namespace HeightmapEditor.Tests
 				{
 					OpenMap(e);
 					// None: every cell of the brush gets the full amount.
-					Editor.Answer(dialog =>
-					{
-						((ComboBox)dialog.GetType().GetField("falloff_combo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog)).SelectedIndex = 0;
-						Editor.Press(DialogResult.OK)(dialog);
-					});
+					Editor.Answer(Editor.Combo("falloff_combo", 0));
 					e.Click("options_options_Click");
 					Point at = Aim(e, 128, 128);
 					Point cell = Cell(e, at);

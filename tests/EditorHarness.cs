@@ -177,6 +177,18 @@ namespace HeightmapEditor.Tests
 		}
 
 		/// <summary>
+		/// Chooses an entry of a dialog's combo box (found by its field name), then presses OK.
+		/// </summary>
+		public static Action<Form> Combo(string field, int index)
+		{
+			return delegate(Form dialog)
+			{
+				((ComboBox)dialog.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).SelectedIndex = index;
+				Press(DialogResult.OK)(dialog);
+			};
+		}
+
+		/// <summary>
 		/// Presses or releases keys on the X display, which the DirectInput stand-in reads.
 		/// </summary>
 		public static void Xdotool(string arguments)

@@ -66,15 +66,6 @@ namespace HeightmapEditor.Tests
 			};
 		}
 
-		static Action<Form> Combo(string field, int index)
-		{
-			return delegate(Form dialog)
-			{
-				((ComboBox)dialog.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).SelectedIndex = index;
-				Editor.Press(DialogResult.OK)(dialog);
-			};
-		}
-
 		static int[] Selection(Editor e)
 		{
 			return (int[])((ArrayList)e.Get("object_selector")).ToArray(typeof(int));
@@ -413,7 +404,7 @@ namespace HeightmapEditor.Tests
 						e.Call("Render");
 
 						// Mode 4 draws every object as a box.
-						Editor.Answer(Combo("object_mode_combo", 3));
+						Editor.Answer(Editor.Combo("object_mode_combo", 3));
 						e.Click("options_options_Click");
 						Assert.False(e.Map.static_objects[0].Contains("vertex_buffer"));
 						Assert.Equal(0, (int)e.Get("num_static_detailed"));
@@ -425,7 +416,7 @@ namespace HeightmapEditor.Tests
 						Assert.Equal(new short[] { 12, 13, 14, 14, 13, 15 }, top.Skip(6).Take(6));
 						e.Call("Render");
 
-						Editor.Answer(Combo("object_mode_combo", 1));
+						Editor.Answer(Editor.Combo("object_mode_combo", 1));
 						e.Click("options_options_Click");
 						Assert.Equal(1, (int)e.Get("num_static_detailed"));
 						e.Call("Render");
