@@ -789,6 +789,10 @@ namespace HeightmapEditor
 							display_selector(p.X, p.Y, (int)information_time);
 						}
 					}
+					else if(current_terrain_tool == TerrainTool.Vertex)
+					{
+						left_mb_down = false;
+					}
 				}
 				else if(current_mode == EditorMode.Objects)
 				{
@@ -1134,7 +1138,7 @@ namespace HeightmapEditor
 								}
 							}
 						}
-						if(current_object_mode == ObjectMode.Static)
+						if(current_object_mode == ObjectMode.Static && display_static)
 						{
 							// Objects with their own vertex buffer are refreshed one by one. The
 							// rest live in shared buffers of buffer_size objects each, marked here
@@ -1168,7 +1172,7 @@ namespace HeightmapEditor
 						{
 							UpdateSpawnObjectsVertexBuffer();
 						}
-						else if(current_object_mode == ObjectMode.Soldier)
+						else if(current_object_mode == ObjectMode.Soldier && display_spawns)
 						{
 							UpdateSoldierObjectsVertexBuffer();
 						}

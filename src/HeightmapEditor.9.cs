@@ -258,11 +258,11 @@ namespace HeightmapEditor
 			}
 			else if (tool == TerrainTool.Smooth)
 			{
-				map.smooth_area(x, y, radius_factor);
+				map.smooth_area(x-1, y, radius_factor);
 			}
 			else if (tool == TerrainTool.Sharpen)
 			{
-				map.sharpen_area(x, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
+				map.sharpen_area(x-1, y, (UInt16)(increment_factor * increment), radius_factor, auto_smooth);
 			}
 			else if (tool == TerrainTool.Flatten)
 			{

@@ -100,17 +100,20 @@ namespace HeightmapEditor.Tests
 					Stroke(e, at, 1);
 					Assert.Equal(12800, Height(e, cell, 0));
 
-					// Sharpen stretches the raised cell away from the lowest one around it.
+					// Sharpen stretches the raised cell away from the lowest one around it; at brush
+					// size 1 it reaches that cell from the next one only when centred on the cursor.
 					Toolbar(e, "terrain_toolbar_ButtonClick", "terrain_toolbar_increase");
 					Stroke(e, at, 1);
 					Toolbar(e, "terrain_toolbar_ButtonClick", "terrain_toolbar_sharpen");
-					Stroke(e, at, 1);
+					Stroke(e, Aim(e, 129, 128), 1);
 					Assert.Equal(12800 + 256, Height(e, cell, 0));
 
+					// Smooth centred on the cell spreads its height to the cell before it too.
 					Toolbar(e, "terrain_toolbar_ButtonClick", "terrain_toolbar_smooth");
-					Stroke(e, at, 1);
+					Stroke(e, Aim(e, 128, 128), 1);
 					ushort smoothed = Height(e, cell, 0);
 					Assert.InRange(smoothed, 12801, 12800 + 255);
+					Assert.True(Height(e, cell, -1) > 12800);
 
 					// Flatten gives the brush area the height where the stroke started.
 					Assert.NotEqual(smoothed, Height(e, cell, 1));
@@ -164,6 +167,13 @@ namespace HeightmapEditor.Tests
 					e.Mouse("mouse_down_handler", MouseButtons.Left, at.X, at.Y);
 					Assert.Equal(cell, (Point)e.Get("selected_point"));
 					Assert.Equal(cell.X, (int)e.Get("selector_x"));
+					e.Mouse("mouse_move_handler", MouseButtons.Left, at.X, at.Y - 5);
+					e.Mouse("mouse_up_handler", MouseButtons.Left, at.X, at.Y - 5);
+					Assert.Equal(12800 + 160, Height(e, cell, 0));
+					// A level ray above flat ground picks no cell, so that press starts no edit.
+					e.Set("viewport_vertical", 0f);
+					e.Call("Render");
+					e.Mouse("mouse_down_handler", MouseButtons.Left, at.X, at.Y);
 					e.Mouse("mouse_move_handler", MouseButtons.Left, at.X, at.Y - 5);
 					e.Mouse("mouse_up_handler", MouseButtons.Left, at.X, at.Y - 5);
 					Assert.Equal(12800 + 160, Height(e, cell, 0));

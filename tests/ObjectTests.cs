@@ -247,6 +247,9 @@ namespace HeightmapEditor.Tests
 			{
 				using (Editor e = new Editor())
 				{
+					// Kinds hidden before the map is opened are picked and moved all the same.
+					e.Click("options_menu_objects_static_Click");
+					e.Click("options_menu_objects_soldiers_Click");
 					string dir = Open(e, "static");
 					string[] kinds = { "static", "spawn", "soldier", "control" };
 					foreach (string kind in kinds)
