@@ -1168,7 +1168,7 @@ namespace HeightmapEditor
 								}
 							}
 						}
-						else if(current_object_mode == ObjectMode.Spawn)
+						else if(current_object_mode == ObjectMode.Spawn && display_objects)
 						{
 							UpdateSpawnObjectsVertexBuffer();
 						}
@@ -1176,7 +1176,7 @@ namespace HeightmapEditor
 						{
 							UpdateSoldierObjectsVertexBuffer();
 						}
-						else if(current_object_mode == ObjectMode.Control)
+						else if(current_object_mode == ObjectMode.Control && display_control)
 						{
 							UpdateControlObjectsVertexBuffer();
 						}

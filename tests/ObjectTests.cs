@@ -250,6 +250,8 @@ namespace HeightmapEditor.Tests
 					// Kinds hidden before the map is opened are picked and moved all the same.
 					e.Click("options_menu_objects_static_Click");
 					e.Click("options_menu_objects_soldiers_Click");
+					e.Click("options_menu_objects_spawns_Click");
+					e.Click("options_menu_objects_controlpoints_Click");
 					string dir = Open(e, "static");
 					string[] kinds = { "static", "spawn", "soldier", "control" };
 					foreach (string kind in kinds)
