@@ -390,6 +390,7 @@ namespace HeightmapEditor
 					heightmap_data[x, y] = (ushort)(bm.GetPixel(bm.Width-x-1, y).R << 8);
 				}
 			}
+			bm.Dispose();
 
 			LoadTerrainCon(filename, true);
 			LoadStaticObjects(filename);
@@ -548,18 +549,23 @@ namespace HeightmapEditor
 				FileAccess.Write, FileShare.None);
 
 			// The outer loop walks file rows and the inner loop walks mirrored columns, which is
-			// the reverse of the read mapping in LoadBF1942Heightmap. It indexes with
-			// heightmap_width in the first slot, so it assumes a square map.
-			for (int width = 0; width < heightmap_width; width++)
+			// the reverse of the read mapping in LoadBF1942Heightmap.
+			try
 			{
-				for (int height = 0; height < heightmap_height; height++)
+				for (int width = 0; width < heightmap_height; width++)
 				{
-					// write to intel format
-					file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] & 0xFF));
-					file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] >> 8));
+					for (int height = 0; height < heightmap_width; height++)
+					{
+						// write to intel format
+						file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] & 0xFF));
+						file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] >> 8));
+					}
 				}
 			}
-			file.Close();
+			finally
+			{
+				file.Close();
+			}
 
 			// ok, finally, save the few files we need
 			// anything for editing needs to done before hand, there's no point
@@ -1082,12 +1088,6 @@ namespace HeightmapEditor
 				y_2 = y1;
 			}
 
-			// lock to inside the screen
-			if (x_1 < 0) x_1 = 0;
-			if (y_1 < 0) y_1 = 0;
-			if (x_2 > this.heightmap_width-1) x_2 = this.heightmap_width-1;
-			if (y_2 > this.heightmap_height-1) y_2 = this.heightmap_height-1;
-
 			if (Math.Abs(x1 - x2) <= radius / 2)
 			{
 				x_1 -= radius / 2;
@@ -1098,6 +1098,12 @@ namespace HeightmapEditor
 				y_1 -= radius / 2;
 				y_2 += radius / 2;
 			}
+
+			// lock to inside the screen
+			if (x_1 < 0) x_1 = 0;
+			if (y_1 < 0) y_1 = 0;
+			if (x_2 > this.heightmap_width-1) x_2 = this.heightmap_width-1;
+			if (y_2 > this.heightmap_height-1) y_2 = this.heightmap_height-1;
 
 			int height;
 			int x_start, y_start;
@@ -1125,8 +1131,9 @@ namespace HeightmapEditor
 			Vector2 linetrace = new Vector2(x_start, y_start);
 			// The falloff is distance from the higher endpoint divided by the stroke length. A
 			// stroke of length 10 from 1000 to 500 gives 750 five cells away. A zero-length stroke
-			// divides by zero.
+			// has no falloff and changes nothing.
 			float change_distance = (new Vector2(x_start - x_end, y_start - y_end)).Length();
+			if (change_distance == 0) return;
 			float slope;
 
 			if (x_start - x_end == 0 || y_start - y_end == 0)
@@ -1152,7 +1159,7 @@ namespace HeightmapEditor
 				}
 				else
 				{
-					System.Windows.Forms.MessageBox.Show("HI");
+					linetrace.X = linetrace.X + 1;
 				}
 
 				for(int y = y_1; y <= y_2; y++)
@@ -1179,6 +1186,11 @@ namespace HeightmapEditor
 						this.heightmap_data[x, y] = (ushort)k;
 					}
 				}
+			}
+
+			if (smooth)
+			{
+				smooth_area((x_1 + x_2) / 2, (y_1 + y_2) / 2, (int)distance_between_points(x_1, y_1, x_2, y_2) / 2 + 2);
 			}
 		}
 
@@ -1640,6 +1652,10 @@ namespace HeightmapEditor
 			else if (mode == ObjectMode.Soldier)
 			{
 				spawn_objects.SetObjectRotation(object_id, yaw, pitch, roll);
+			}
+			else if (mode == ObjectMode.Control)
+			{
+				control_objects.SetObjectRotation(object_id, yaw, pitch, roll);
 			}
 		}
 

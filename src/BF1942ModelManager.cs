@@ -115,7 +115,6 @@ namespace HeightmapEditor
 				tempn.Z = tempn.Z*scale.X;
 				tempn.Normalize();
 				tempn.TransformCoordinate(rotation_matrix);
-				tempn = tempn+new_position;
 				buffer_data[i].SetNormal(tempn);
 
 				buffer_data[i].Tu = cur_model.texture_coordinates[i*2];
@@ -386,168 +385,173 @@ namespace HeightmapEditor
 				filestream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
 				reader = new BinaryReader(filestream);
 
-				ulong header_number = reader.ReadUInt32();
+				try
+				{
+					ulong header_number = reader.ReadUInt32();
 
-				reader.BaseStream.Seek(4, SeekOrigin.Current);
+					reader.BaseStream.Seek(4, SeekOrigin.Current);
 
-				if (header_number <= 10)
-				{
-					reader.BaseStream.Seek(24, SeekOrigin.Current);
-				}
-				if (header_number == 10)
-				{
-					reader.BaseStream.Seek(1, SeekOrigin.Current);
-				}
+					if (header_number <= 10)
+					{
+						reader.BaseStream.Seek(24, SeekOrigin.Current);
+					}
+					if (header_number == 10)
+					{
+						reader.BaseStream.Seek(1, SeekOrigin.Current);
+					}
 
-				uint total_paths = reader.ReadUInt32();
-				if (!Fits(reader, total_paths, 4))
-				{
-					reader.Close();
-					filestream.Close();
-					return false;
-				}
-				for (int i = 0; i < (long)total_paths; i++)
-				{
-					uint path_length = reader.ReadUInt32();
-					if (!Fits(reader, path_length, 1))
+					uint total_paths = reader.ReadUInt32();
+					if (!Fits(reader, total_paths, 4))
 					{
 						reader.Close();
 						filestream.Close();
 						return false;
 					}
-					reader.BaseStream.Seek(path_length, SeekOrigin.Current);
-				}
-
-				reader.ReadUInt32();
-
-				for (int i = 0; i < 1; i++)
-				{
-					new_model_data.total_verts = 0;
-					new_model_data.total_indices = 0;
-
-					uint segment_count = reader.ReadUInt32();
-					if (!Fits(reader, segment_count, 40))
+					for (int i = 0; i < (long)total_paths; i++)
 					{
-						reader.Close();
-						filestream.Close();
-						return false;
+						uint path_length = reader.ReadUInt32();
+						if (!Fits(reader, path_length, 1))
+						{
+							reader.Close();
+							filestream.Close();
+							return false;
+						}
+						reader.BaseStream.Seek(path_length, SeekOrigin.Current);
 					}
-					int total_segments = (int)segment_count;
 
-					long vertex_total = 0;
-					long index_total = 0;
-					long data_size = 0;
+					reader.ReadUInt32();
 
-					for (int j = 0; j < (long)total_segments; j++)
+					for (int i = 0; i < 1; i++)
 					{
-						BF1942ModelSegment new_model_segment = new BF1942ModelSegment();
-					
-						uint name_length = reader.ReadUInt32();
-						if (!Fits(reader, name_length, 1))
+						new_model_data.total_verts = 0;
+						new_model_data.total_indices = 0;
+
+						uint segment_count = reader.ReadUInt32();
+						if (!Fits(reader, segment_count, 40))
+						{
+							reader.Close();
+							filestream.Close();
+							return false;
+						}
+						int total_segments = (int)segment_count;
+
+						long vertex_total = 0;
+						long index_total = 0;
+						long data_size = 0;
+
+						for (int j = 0; j < (long)total_segments; j++)
+						{
+							BF1942ModelSegment new_model_segment = new BF1942ModelSegment();
+						
+							uint name_length = reader.ReadUInt32();
+							if (!Fits(reader, name_length, 1))
+							{
+								reader.Close();
+								filestream.Close();
+								return false;
+							}
+
+							byte[] name_bytes = reader.ReadBytes((int)name_length);
+
+							new_model_segment.name = System.Text.Encoding.ASCII.GetString(name_bytes);
+
+							reader.BaseStream.Seek(16, SeekOrigin.Current);
+
+							new_model_segment.type_id = (int)reader.ReadUInt32();
+							new_model_segment.byte_size = (int)reader.ReadUInt32();
+							uint vertex_count = reader.ReadUInt32();
+							uint index_count = reader.ReadUInt32();
+							new_model_segment.vertex_count = (int)vertex_count;
+							new_model_segment.index_count = (int)index_count;
+
+							vertex_total += vertex_count;
+							index_total += index_count;
+							data_size += (long)vertex_count * (new_model_segment.byte_size == 40 ? 40 : 32) + (long)index_count * 2;
+							new_model_segment.face_count = new_model_segment.index_count/3;
+							new_model_segment.index_offset = new_model_data.total_indices;
+
+							new_model_data.total_verts = new_model_data.total_verts + new_model_segment.vertex_count;
+							new_model_data.total_indices = new_model_data.total_indices + new_model_segment.index_count;
+
+							reader.BaseStream.Seek(4, SeekOrigin.Current);
+
+							new_model_data.segments.Add(new_model_segment);
+						}
+
+						if (vertex_total > int.MaxValue / 2 || index_total > int.MaxValue || !Fits(reader, data_size, 1))
 						{
 							reader.Close();
 							filestream.Close();
 							return false;
 						}
 
-						byte[] name_bytes = reader.ReadBytes((int)name_length);
+						new_model_data.vertices = new Vector3[new_model_data.total_verts];
+						new_model_data.normals = new Vector3[new_model_data.total_verts];
+						new_model_data.texture_coordinates = new float[new_model_data.total_verts*2];
+						new_model_data.indices = new ushort[new_model_data.total_indices];
+						
+						Vector3 temp;
 
-						new_model_segment.name = System.Text.Encoding.ASCII.GetString(name_bytes);
+						int current_vertex = 0;
+						int current_index = 0;
 
-						reader.BaseStream.Seek(16, SeekOrigin.Current);
-
-						new_model_segment.type_id = (int)reader.ReadUInt32();
-						new_model_segment.byte_size = (int)reader.ReadUInt32();
-						uint vertex_count = reader.ReadUInt32();
-						uint index_count = reader.ReadUInt32();
-						new_model_segment.vertex_count = (int)vertex_count;
-						new_model_segment.index_count = (int)index_count;
-
-						vertex_total += vertex_count;
-						index_total += index_count;
-						data_size += (long)vertex_count * (new_model_segment.byte_size == 40 ? 40 : 32) + (long)index_count * 2;
-						new_model_segment.face_count = new_model_segment.index_count/3;
-						new_model_segment.index_offset = new_model_data.total_indices;
-
-						new_model_data.total_verts = new_model_data.total_verts + new_model_segment.vertex_count;
-						new_model_data.total_indices = new_model_data.total_indices + new_model_segment.index_count;
-
-						reader.BaseStream.Seek(4, SeekOrigin.Current);
-
-						new_model_data.segments.Add(new_model_segment);
-					}
-
-					if (vertex_total > int.MaxValue / 2 || index_total > int.MaxValue || !Fits(reader, data_size, 1))
-					{
-						reader.Close();
-						filestream.Close();
-						return false;
-					}
-
-					new_model_data.vertices = new Vector3[new_model_data.total_verts];
-					new_model_data.normals = new Vector3[new_model_data.total_verts];
-					new_model_data.texture_coordinates = new float[new_model_data.total_verts*2];
-					new_model_data.indices = new ushort[new_model_data.total_indices];
-					
-					Vector3 temp;
-
-					int current_vertex = 0;
-					int current_index = 0;
-
-					for (int j = 0; j < (long)total_segments; j++)
-					{
-						BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[j];
-						int ax = worldsize / width / 2;
-						int start_index = current_vertex;
-
-						for (int k = 0; k < cur_segment.vertex_count; k++)
+						for (int j = 0; j < (long)total_segments; j++)
 						{
-							// read vertex values (Y then Z then X?)
-							temp.Y = (float)reader.ReadSingle();
-							temp.Y = temp.Y/worldsize*height*scale_factor;
-							temp.Z = (float)reader.ReadSingle();
-							temp.Z = (temp.Z*zdelta_factor/ax)*zdelta_factor;
-							temp.X = (float)reader.ReadSingle();
-							temp.X = temp.X/worldsize*width*scale_factor;
+							BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[j];
+							int ax = worldsize / width / 2;
+							int start_index = current_vertex;
 
-							new_model_data.vertices[current_vertex] = temp;
-
-							// read normal values
-							temp.Y = (float)reader.ReadSingle();
-							temp.Z = (float)reader.ReadSingle();
-							temp.X = (float)reader.ReadSingle();
-
-							new_model_data.normals[current_vertex] = temp;
-
-							// read texture coordinates
-							new_model_data.texture_coordinates[current_vertex*2] = (float)reader.ReadSingle();
-							new_model_data.texture_coordinates[current_vertex*2 + 1] = (float)reader.ReadSingle();
-
-							// if padded
-							if(cur_segment.byte_size==40)
+							for (int k = 0; k < cur_segment.vertex_count; k++)
 							{
-								reader.BaseStream.Seek(8, SeekOrigin.Current);
+								// read vertex values (Y then Z then X?)
+								temp.Y = (float)reader.ReadSingle();
+								temp.Y = temp.Y/worldsize*height*scale_factor;
+								temp.Z = (float)reader.ReadSingle();
+								temp.Z = (temp.Z*zdelta_factor/ax)*zdelta_factor;
+								temp.X = (float)reader.ReadSingle();
+								temp.X = temp.X/worldsize*width*scale_factor;
+
+								new_model_data.vertices[current_vertex] = temp;
+
+								// read normal values
+								temp.Y = (float)reader.ReadSingle();
+								temp.Z = (float)reader.ReadSingle();
+								temp.X = (float)reader.ReadSingle();
+
+								new_model_data.normals[current_vertex] = temp;
+
+								// read texture coordinates
+								new_model_data.texture_coordinates[current_vertex*2] = (float)reader.ReadSingle();
+								new_model_data.texture_coordinates[current_vertex*2 + 1] = (float)reader.ReadSingle();
+
+								// if padded
+								if(cur_segment.byte_size==40)
+								{
+									reader.BaseStream.Seek(8, SeekOrigin.Current);
+								}
+
+								current_vertex++;
 							}
 
-							current_vertex++;
-						}
-
-						for (int k = 0; k < cur_segment.index_count; k++)
-						{
-							int vertex_index = start_index + reader.ReadUInt16();
-							if (vertex_index >= new_model_data.total_verts)
+							for (int k = 0; k < cur_segment.index_count; k++)
 							{
-								reader.Close();
-								filestream.Close();
-								return false;
+								int vertex_index = start_index + reader.ReadUInt16();
+								if (vertex_index >= new_model_data.total_verts || vertex_index > ushort.MaxValue)
+								{
+									reader.Close();
+									filestream.Close();
+									return false;
+								}
+								new_model_data.indices[current_index++] = (ushort)vertex_index;
 							}
-							new_model_data.indices[current_index++] = (ushort)vertex_index;
 						}
 					}
 				}
-
-				reader.Close();
-				filestream.Close();
+				finally
+				{
+					reader.Close();
+					filestream.Close();
+				}
 			}
 			else
 			{
@@ -570,75 +574,80 @@ namespace HeightmapEditor
 			if (File.Exists(filename))
 			{
 				StreamReader file = new StreamReader(filename);
-				string line;
-				string token;
-				int current_segment = -1;
-
-				while ((line = file.ReadLine()) != null)
+				try
 				{
-					if (line.IndexOf(' ') > 0 && line.Length > 0)
+					string line;
+					string token;
+					int current_segment = -1;
+
+					while ((line = file.ReadLine()) != null)
 					{
-						line = line.Trim();
-						line = line.Replace("  ", " ");
-						string[] line_parts = line.Split(' ');
+						if (line.IndexOf(' ') > 0 && line.Length > 0)
+						{
+							line = line.Trim();
+							line = line.Replace("  ", " ");
+							string[] line_parts = line.Split(' ');
 
-						if (line_parts[0].ToLower() == "subshader")
-						{
-							token = line_parts[1].Substring(1, line_parts[1].Length-2);
-							current_segment = -1;
-							for (int i = 0; i < model_data.segments.Count; i++)
+							if (line_parts[0].ToLower() == "subshader")
 							{
-								BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[i];
-								if (cur_segment.name.ToLower() == token.ToLower())
-									current_segment = i;
+								token = line_parts[1].Substring(1, line_parts[1].Length-2);
+								current_segment = -1;
+								for (int i = 0; i < model_data.segments.Count; i++)
+								{
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[i];
+									if (cur_segment.name.ToLower() == token.ToLower())
+										current_segment = i;
+								}
 							}
-						}
-						else if (line_parts[0].ToLower() == "texture")
-						{
-							if (current_segment > -1)
+							else if (line_parts[0].ToLower() == "texture")
 							{
-								string texture = "";
-								for (int i = 1; i < line_parts.Length; i++)
-									texture = texture + " " + line_parts[i];
-								texture = texture.Substring(2, texture.Length-4) + ".dds";
-								texture_manager.LoadTexture(texture);
+								if (current_segment > -1)
+								{
+									string texture = "";
+									for (int i = 1; i < line_parts.Length; i++)
+										texture = texture + " " + line_parts[i];
+									texture = texture.Substring(2, texture.Length-4) + ".dds";
+									texture_manager.LoadTexture(texture);
 
-								BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
-								cur_segment.texture_name = texture;
-								model_data.segments[current_segment] = cur_segment;
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									cur_segment.texture_name = texture;
+									model_data.segments[current_segment] = cur_segment;
+								}
 							}
-						}
-						else if (line_parts[0].ToLower() == "transparent")
-						{
-							if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+							else if (line_parts[0].ToLower() == "transparent")
 							{
-								BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
-								cur_segment.transparent = true;
-								model_data.segments[current_segment] = cur_segment;
+								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+								{
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									cur_segment.transparent = true;
+									model_data.segments[current_segment] = cur_segment;
+								}
 							}
-						}
-						else if (line_parts[0].ToLower() == "texturefade")
-						{
-							if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+							else if (line_parts[0].ToLower() == "texturefade")
 							{
-								BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
-								cur_segment.texturefade = true;
-								model_data.segments[current_segment] = cur_segment;
+								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+								{
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									cur_segment.texturefade = true;
+									model_data.segments[current_segment] = cur_segment;
+								}
 							}
-						}
-						else if (line_parts[0].ToLower() == "twosided")
-						{
-							if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+							else if (line_parts[0].ToLower() == "twosided")
 							{
-								BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
-								cur_segment.twosided = true;
-								model_data.segments[current_segment] = cur_segment;
+								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
+								{
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									cur_segment.twosided = true;
+									model_data.segments[current_segment] = cur_segment;
+								}
 							}
 						}
 					}
 				}
-
-				file.Close();
+				finally
+				{
+					file.Close();
+				}
 			}
 			else
 			{

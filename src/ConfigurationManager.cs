@@ -31,9 +31,15 @@ namespace HeightmapEditor
 				try
 				{
 					System.IO.Stream stream = File.Open(storage_filename, FileMode.Open, FileAccess.Read);
-					BinaryFormatter serializer = new BinaryFormatter();
-					configuration = (Hashtable)serializer.Deserialize(stream);
-					stream.Close();
+					try
+					{
+						BinaryFormatter serializer = new BinaryFormatter();
+						configuration = (Hashtable)serializer.Deserialize(stream);
+					}
+					finally
+					{
+						stream.Close();
+					}
 				}
 				catch
 				{

@@ -40,6 +40,15 @@ namespace HeightmapEditor
 			ControlPointManager control_point_manager = new ControlPointManager();
 
 			control_point_manager.main_filename     = main_filename;
+			control_point_manager.template_filename = template_filename;
+			foreach(Hashtable control_point in control_points)
+			{
+				control_point_manager.control_points.Add(control_point.Clone());
+			}
+			foreach(Hashtable cp_placement in placement)
+			{
+				control_point_manager.placement.Add(cp_placement.Clone());
+			}
 
 			return control_point_manager;
 		}

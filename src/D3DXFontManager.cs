@@ -23,6 +23,9 @@ namespace HeightmapEditor
 		/// </summary>
 		public void InitializeFont(Microsoft.DirectX.Direct3D.Device device)
 		{
+			if(system_rendering_font != null){
+				system_rendering_font.Dispose();
+			}
 			system_rendering_font = new Microsoft.DirectX.Direct3D.Font(device, system_font);
 			return;
 		}
@@ -67,8 +70,8 @@ namespace HeightmapEditor
 		}
 
 		/// <summary>
-		/// Disposes only the System.Drawing font and clears it. Calling this more than once is
-		/// harmless.
+		/// Disposes the System.Drawing font and the Direct3D font and clears them. Calling this
+		/// more than once is harmless.
 		/// </summary>
 		public void Dispose()
 		{
@@ -76,6 +79,10 @@ namespace HeightmapEditor
 				system_font.Dispose();
 			}
 			system_font = null;
+			if(system_rendering_font != null){
+				system_rendering_font.Dispose();
+			}
+			system_rendering_font = null;
 		}
 		
 	}

@@ -29,7 +29,7 @@ namespace HeightmapEditor
 			else
 			{
 				present_parameters.AutoDepthStencilFormat	= DepthFormat.D16;
-				present_parameters.BackBufferFormat			= Format.R8G8B8;
+				present_parameters.BackBufferFormat			= Manager.Adapters[0].CurrentDisplayMode.Format;
 			}
 		}
 		public void ResetGraphics()
@@ -98,7 +98,8 @@ namespace HeightmapEditor
 		}
 		/// <summary>
 		/// Runs after every device reset. Render states and Pool.Default resources do not survive a
-		/// reset, so the states are set again and every texture is reloaded from disk here.
+		/// reset, so the states are set again and every texture is released and reloaded from disk
+		/// here.
 		/// </summary>
 		public void OnResetDevice(Object sender, EventArgs e) {
 			// cull counter-clockwise triangles
@@ -135,6 +136,9 @@ namespace HeightmapEditor
 					else
 						y_num = "0" + parser.WriteValue(j - map.TextureYOffset);
 
+                    // The texture of the last reset is released before it is replaced.
+                    if(terrain_textures[i, j] != null)
+                        terrain_textures[i, j].Dispose();
                     // A missing tile file is allowed and leaves a null slot rather than throwing,
                     // so the drawing code has to handle null textures.
                     if(File.Exists(root_dir + "\\" + "Textures\\Tx" + tx_num + "x" + y_num + ".dds")) {
@@ -147,6 +151,8 @@ namespace HeightmapEditor
 				}
 			}
 
+			if(detail_texture != null)
+				detail_texture.Dispose();
 			if(File.Exists(root_dir + "\\" + "Textures\\detail.dds")) {
 				detail_texture = TextureLoader.FromFile(rendering_device,
 					root_dir + "\\" + "Textures\\detail.dds");
@@ -158,6 +164,8 @@ namespace HeightmapEditor
 			// The editor's own textures load from the working directory and not from the map
 			// folder, so the editor has to be started from its install folder for them to be
 			// found.
+			if(default_texture != null)
+				default_texture.Dispose();
 			if(File.Exists(System.Environment.CurrentDirectory + "\\resources\\editor_textures\\default.dds")) {
 				default_texture = TextureLoader.FromFile(rendering_device,
 					System.Environment.CurrentDirectory + "\\resources\\editor_textures\\default.dds");
@@ -165,6 +173,8 @@ namespace HeightmapEditor
 			else {
 				default_texture = null;
 			}
+			if(water_texture != null)
+				water_texture.Dispose();
 			if(File.Exists(System.Environment.CurrentDirectory + "\\resources\\editor_textures\\water.dds")) {
 				water_texture = TextureLoader.FromFile(rendering_device,
 					System.Environment.CurrentDirectory + "\\resources\\editor_textures\\water.dds");
@@ -172,6 +182,8 @@ namespace HeightmapEditor
 			else {
 				water_texture = null;
 			}
+			if(object_texture != null)
+				object_texture.Dispose();
 			if(File.Exists(System.Environment.CurrentDirectory + "\\resources\\editor_textures\\arrow.dds")) {
 				object_texture = TextureLoader.FromFile(rendering_device,
 					System.Environment.CurrentDirectory + "\\resources\\editor_textures\\arrow.dds");
@@ -333,8 +345,7 @@ namespace HeightmapEditor
 		}
 
 		/// <summary>
-		/// Only the vertex and index buffers are freed here. The texture index buffers of spawns
-		/// and soldiers are not released in this method.
+		/// Frees the vertex, index and texture index buffers of every kind.
 		/// </summary>
 		private void DestroyObjectVertexBuffer() {
 			if(this.object_spawn_vertex_buffer != null) {
@@ -345,6 +356,10 @@ namespace HeightmapEditor
 				this.object_spawn_index_buffer.Dispose();
 				this.object_spawn_index_buffer = null;
 			}
+			if(this.object_spawn_texture_index_buffer != null) {
+				this.object_spawn_texture_index_buffer.Dispose();
+				this.object_spawn_texture_index_buffer = null;
+			}
 
 			if(this.object_soldier_vertex_buffer != null) {
 				this.object_soldier_vertex_buffer.Dispose();
@@ -353,6 +368,10 @@ namespace HeightmapEditor
 			if(this.object_soldier_index_buffer != null) {
 				this.object_soldier_index_buffer.Dispose();
 				this.object_soldier_index_buffer = null;
+			}
+			if(this.object_soldier_texture_index_buffer != null) {
+				this.object_soldier_texture_index_buffer.Dispose();
+				this.object_soldier_texture_index_buffer = null;
 			}
 
 			if(this.object_control_vertex_buffer != null) {

@@ -435,7 +435,7 @@ namespace HeightmapEditor
 
 				rendering_device.RenderState.AlphaBlendEnable = true;
 				rendering_device.RenderState.SourceBlend = Blend.SourceAlpha;
-				rendering_device.RenderState.DestinationBlend = Blend.BothInvSourceAlpha;
+				rendering_device.RenderState.DestinationBlend = Blend.InvSourceAlpha;
 
 				rendering_device.SetStreamSource(0, selector_vertex_buffer, 0, VertexInformation.GetFormatSize(VertexFormats.Diffuse | VertexFormats.Position));
 				rendering_device.VertexFormat = VertexFormats.Diffuse | VertexFormats.Position;

@@ -386,9 +386,8 @@ namespace HeightmapEditor
 				{
 					//determine which object it is closest to
 					Vector2 delta = new Vector2();
-					// Camera position divided by scale_factor. The object positions below stay
-					// multiplied by scale_factor, so the two are compared in different units.
-					Vector2 selected = new Vector2((float)(position.X / scale_factor), (float)(position.Y / scale_factor));
+					// The camera position, in the scaled units of the object positions below.
+					Vector2 selected = new Vector2(position.X, position.Y);
 					float length = 0;
 					int best = -1;
 

@@ -60,22 +60,28 @@ namespace HeightmapEditor
 				object_bbox	bbox = new object_bbox();
 				FileStream fs = new FileStream(mesh_directory + "\\" + object_name + ".sm", FileMode.Open, FileAccess.Read);
 				BinaryReader br = new BinaryReader(fs);
-				// Layout is a uint32 version, 4 skipped bytes, then six floats. Versions above 10
-				// keep an all-zero box but still count as found.
-				ulong version = br.ReadUInt32();
-				br.BaseStream.Seek(4, SeekOrigin.Current);  // 0
-
-				if(version <= 10)
+				try
 				{
-					bbox.point1 = (float)br.ReadSingle();
-					bbox.point2 = (float)br.ReadSingle();
-					bbox.point3 = (float)br.ReadSingle();
-					bbox.point4 = (float)br.ReadSingle();
-					bbox.point5 = (float)br.ReadSingle();
-					bbox.point6 = (float)br.ReadSingle();
+					// Layout is a uint32 version, 4 skipped bytes, then six floats. Versions above
+					// 10 keep an all-zero box but still count as found.
+					ulong version = br.ReadUInt32();
+					br.BaseStream.Seek(4, SeekOrigin.Current);  // 0
+
+					if(version <= 10)
+					{
+						bbox.point1 = (float)br.ReadSingle();
+						bbox.point2 = (float)br.ReadSingle();
+						bbox.point3 = (float)br.ReadSingle();
+						bbox.point4 = (float)br.ReadSingle();
+						bbox.point5 = (float)br.ReadSingle();
+						bbox.point6 = (float)br.ReadSingle();
+					}
 				}
-				br.Close();
-				fs.Close();
+				finally
+				{
+					br.Close();
+					fs.Close();
+				}
 
 				objects[object_name.ToLower()] = bbox; 
 				return true;

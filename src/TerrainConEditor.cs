@@ -107,8 +107,8 @@ namespace HeightmapEditor
 				if(default_seafloor < 0.0) {
 					default_seafloor = 0.0;
 				}
-				else if(default_seafloor > 255.0) {
-					default_seafloor = 255.0;
+				else if(default_seafloor > 256.0) {
+					default_seafloor = 256.0;
 				}
 			}
 			else {
@@ -407,8 +407,8 @@ namespace HeightmapEditor
 		/// </summary>
 		private void textbox_yscale_TextChanged(object sender, System.EventArgs e) {
 			double v = parser.ParseDouble(textbox_yscale.Text, default_yscale);
-			if(v < 0.1) {
-				textbox_yscale.Text = "0.1";
+			if(v < 0.01) {
+				textbox_yscale.Text = "0.01";
 				return;
 			}
 			if(v > 5.0) {
@@ -481,8 +481,8 @@ namespace HeightmapEditor
 		/// </summary>
 		private void button_ok_Click(object sender, System.EventArgs e) {
 			terrain_con.SetValue("GeometryTemplate.yScale", textbox_yscale.Text);
-			terrain_con.SetValue("GeometryTemplate.worldSize", combo_worldsize.Items[combo_worldsize.SelectedIndex].ToString());
-			terrain_con.SetValue("Console.worldSize", combo_worldsize.Items[combo_worldsize.SelectedIndex].ToString());
+			terrain_con.SetValue("GeometryTemplate.worldSize", combo_worldsize.Text);
+			terrain_con.SetValue("Console.worldSize", combo_worldsize.Text);
 			terrain_con.SetValue("GeometryTemplate.waterLevel", textbox_water_height.Text);
 			terrain_con.SetValue("GeometryTemplate.seaFloorLevel", textbox_seafloor.Text);
 			terrain_con.SetValue("GeometryTemplate.texOffsetX", textbox_tex_x_offset.Text);

@@ -139,6 +139,12 @@ namespace HeightmapEditor.Tests
 			Assert.Equal("CP_A", ((Hashtable)placement[0])["ObjectType"]);
 			Assert.Equal(new Vector3(1, 2, 3), ((Hashtable)placement[0])["absolutePosition"]);
 
+			// a copy holds the same templates and placements
+			ControlPointManager copy = (ControlPointManager)manager.Clone();
+			Assert.Equal(2, copy.num_objects());
+			Assert.Equal("Alpha", copy[0]["setControlPointName"]);
+			Assert.Equal(2, ((ArrayList)typeof(ControlPointManager).GetField("placement", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(copy)).Count);
+
 			Assert.False(manager.AddControlPointPlacement(null));
 			Assert.True(manager.AddControlPointPlacement(new Hashtable()));
 			Assert.Equal(3, placement.Count);

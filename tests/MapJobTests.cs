@@ -253,10 +253,19 @@ namespace HeightmapEditor.Tests
 					e.Click("map_menu_terrain_Click");
 					Assert.Equal("4096 5 80 16 3", Describe(e.Map));
 
+					// a world size typed into the combo box is kept
+					Editor.Answer(delegate(Form dialog)
+					{
+						((ComboBox)dialog.GetType().GetField("combo_worldsize", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = "3000";
+						Editor.Press(DialogResult.OK)(dialog);
+					});
+					e.Click("map_menu_terrain_Click");
+					Assert.Equal("3000 5 80 16 3", Describe(e.Map));
+
 					string raw = Path.Combine(NewFolder(), "new.raw");
 					e.Map.SaveHeightmap(raw);
-					Assert.Equal(new string[] { "GeometryTemplate.worldSize 4096", "GeometryTemplate.yScale 5.0", "GeometryTemplate.waterLevel 80",
-						"GeometryTemplate.seaFloorLevel 256.0", "GeometryTemplate.texOffsetX 16", "GeometryTemplate.texOffsetY 3", "Console.worldSize 4096" },
+					Assert.Equal(new string[] { "GeometryTemplate.worldSize 3000", "GeometryTemplate.yScale 5", "GeometryTemplate.waterLevel 80",
+						"GeometryTemplate.seaFloorLevel 256", "GeometryTemplate.texOffsetX 16", "GeometryTemplate.texOffsetY 3", "Console.worldSize 3000" },
 						File.ReadAllLines(Path.Combine(Path.GetDirectoryName(raw), "Init", "Terrain.con")));
 				}
 			});

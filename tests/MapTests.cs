@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace HeightmapEditor.Tests
@@ -149,6 +151,65 @@ namespace HeightmapEditor.Tests
 
 			map.fractal_all(50, 0, false);
 			Assert.Equal(0, neighbour_step(map));
+		}
+
+		[Fact]
+		public void SaveWritesANonSquareMapAsItWasRead()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(dir);
+			string path = Path.Combine(dir, "wide.raw");
+			byte[] raw = new byte[3 * 2 * 2];
+			for (int i = 0; i < raw.Length; i++) raw[i] = (byte)i;
+			File.WriteAllBytes(path, raw);
+
+			BF1942Map map = new BF1942Map(1, 1, "conquest");
+			map.LoadBF1942Heightmap(path, 3, 2);
+			Assert.True(map.SaveHeightmap());
+			Assert.Equal(raw, File.ReadAllBytes(path));
+		}
+
+		/// <summary>
+		/// A gradient falls from the higher endpoint to the lower; a straight stroke fills its
+		/// rectangle widened by half the radius, inside the map and without a dialog.
+		/// </summary>
+		[Fact]
+		public void GradientFallsAlongTheStrokeInsideTheMap()
+		{
+			Editor.Run(() =>
+			{
+				int dialogs = 0;
+				Timer timer = new Timer();
+				timer.Interval = 30;
+				timer.Tick += delegate
+				{
+					foreach (Form open in new ArrayList(Application.OpenForms))
+					{
+						if (open.Modal) { dialogs++; open.DialogResult = DialogResult.OK; }
+					}
+				};
+				timer.Start();
+
+				BF1942Map map = new BF1942Map(16, 16, "conquest");
+				map.set_height(1, 2, 1000, 0, false);
+				map.gradient_terrain(0, 2, 0, 10, 4, false);
+				Assert.Equal(500, H(map, 0, 6));
+				Assert.Equal(750, H(map, 2, 2));
+				Assert.Equal(0, H(map, 3, 2));
+
+				// a stroke without length changes nothing
+				map.gradient_terrain(2, 2, 2, 2, 4, false);
+				Assert.Equal(750, H(map, 2, 2));
+				Assert.Equal(1000, H(map, 0, 2));
+
+				// a diagonal stroke falls along its line
+				map.flatten_all(0);
+				map.set_height(5, 4, 1000, 0, false);
+				map.gradient_terrain(4, 4, 8, 8, 2, false);
+				Assert.Equal(500, H(map, 6, 6));
+				timer.Stop();
+				Assert.Equal(0, dialogs);
+			});
 		}
 
 		// the mean height step between neighbouring columns

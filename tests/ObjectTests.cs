@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 namespace HeightmapEditor.Tests
@@ -336,6 +337,18 @@ namespace HeightmapEditor.Tests
 					Assert.Contains("Object.absolutePosition 1024/60/1024", File.ReadAllText(Path.Combine(dir, "conquest", "controlpoints.con")));
 					e.Click("edit_menu_undo_Click");
 					Assert.Equal(new Vector3(1024, 50, 1024), Value(e.Map.control_objects, 0, "absolutePosition"));
+
+					// Of two objects on the ray, the one nearer the camera: the rock, seen from the
+					// cell past it and just above it, looking back along the row at the house.
+					e.Click("object_mode_context_static_Click");
+					e.Set("viewport_horizontal", 180f);
+					e.Set("viewport_vertical", (float)(-Math.Atan(0.025) * 180 / Math.PI));
+					e.Call("SetCamera", 140 * 8f, 128 * 8f, 51 * 2f);
+					e.Call("Render");
+					Editor.Answer(Editor.Type("height_textbox", "60"));
+					Click(e, new Point(e.Form.ClientSize.Width / 2, e.Form.ClientSize.Height / 2));
+					Assert.Equal(new Vector3(976, 60, 1024), Value(e.Map.static_objects, 1, "absolutePosition"));
+					Assert.Equal(new Vector3(1024, 50, 1024), Value(e.Map.static_objects, 0, "absolutePosition"));
 				}
 			});
 		}
@@ -406,6 +419,11 @@ namespace HeightmapEditor.Tests
 						Assert.False(e.Map.static_objects[1].Contains("vertex_buffer"));
 						Assert.Equal(1, (int)e.Get("num_static_detailed"));
 						Assert.Equal(1, ((int[])e.Get("num_static_triangles"))[0]);
+						// the model's normals stay unit directions where it stands
+						object manager = e.Get("model_manager");
+						ArrayList models = (ArrayList)manager.GetType().GetField("render_models", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+						CustomVertex.PositionNormalTextured[] vertices = (CustomVertex.PositionNormalTextured[])((BF1942ModelRenderData)models[0]).vertex_buffer.Lock(0, LockFlags.None);
+						Assert.Equal(1, new Vector3(vertices[0].Nx, vertices[0].Ny, vertices[0].Nz).Length(), 3);
 						e.Call("Render");
 
 						// Mode 4 draws every object as a box.

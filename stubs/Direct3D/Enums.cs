@@ -6,7 +6,6 @@ namespace Microsoft.DirectX.Direct3D
 {
 	public enum Format
 	{
-		R8G8B8 = 20,
 		X8R8G8B8 = 22
 	}
 
@@ -72,8 +71,7 @@ namespace Microsoft.DirectX.Direct3D
 		SourceColor = 3,
 		SourceAlpha = 5,
 		InvSourceAlpha = 6,
-		DestinationColor = 9,
-		BothInvSourceAlpha = 13
+		DestinationColor = 9
 	}
 
 	public enum TextureFilter
