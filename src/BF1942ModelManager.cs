@@ -403,8 +403,6 @@ namespace HeightmapEditor
 					uint total_paths = reader.ReadUInt32();
 					if (!Fits(reader, total_paths, 4))
 					{
-						reader.Close();
-						filestream.Close();
 						return false;
 					}
 					for (int i = 0; i < (long)total_paths; i++)
@@ -412,8 +410,6 @@ namespace HeightmapEditor
 						uint path_length = reader.ReadUInt32();
 						if (!Fits(reader, path_length, 1))
 						{
-							reader.Close();
-							filestream.Close();
 							return false;
 						}
 						reader.BaseStream.Seek(path_length, SeekOrigin.Current);
@@ -429,8 +425,6 @@ namespace HeightmapEditor
 						uint segment_count = reader.ReadUInt32();
 						if (!Fits(reader, segment_count, 40))
 						{
-							reader.Close();
-							filestream.Close();
 							return false;
 						}
 						int total_segments = (int)segment_count;
@@ -446,8 +440,6 @@ namespace HeightmapEditor
 							uint name_length = reader.ReadUInt32();
 							if (!Fits(reader, name_length, 1))
 							{
-								reader.Close();
-								filestream.Close();
 								return false;
 							}
 
@@ -480,8 +472,6 @@ namespace HeightmapEditor
 
 						if (vertex_total > int.MaxValue / 2 || index_total > int.MaxValue || !Fits(reader, data_size, 1))
 						{
-							reader.Close();
-							filestream.Close();
 							return false;
 						}
 
@@ -538,8 +528,6 @@ namespace HeightmapEditor
 								int vertex_index = start_index + reader.ReadUInt16();
 								if (vertex_index >= new_model_data.total_verts || vertex_index > ushort.MaxValue)
 								{
-									reader.Close();
-									filestream.Close();
 									return false;
 								}
 								new_model_data.indices[current_index++] = (ushort)vertex_index;
