@@ -65,13 +65,13 @@ namespace HeightmapEditor
 		/// </summary>
 		private void LoadTemplateFile(string filename)
 		{
-			StringValueParser	p = new StringValueParser();
-			int					cLine = 1;
-			StreamReader m = new StreamReader(filename);
+			StringValueParser	parser = new StringValueParser();
+			int					line_num = 1;
+			StreamReader template_file = new StreamReader(filename);
 			string line;
 			Hashtable current_control_point = null;
 
-			while((line = m.ReadLine()) != null)
+			while((line = template_file.ReadLine()) != null)
 			{
 				try
 				{
@@ -80,11 +80,11 @@ namespace HeightmapEditor
 
 					if(parts[0].ToLower() == "objecttemplate"){
 						parts[1] = parts[1].Replace("  ", " ");	// In case anyone was dumb enough to have two spaces someplace in there
-						string[] info = parts[1].Split(" ".ToCharArray());
+						string[] args = parts[1].Split(" ".ToCharArray());
 
-						// The name is the third word (info[2]). The word after "create" is
+						// The name is the third word (args[2]). The word after "create" is
 						// skipped.
-						if(info[0].ToLower() == "create")
+						if(args[0].ToLower() == "create")
 						{
 							// A new create line closes the block before it, which then gets its
 							// defaults and is stored.
@@ -92,67 +92,55 @@ namespace HeightmapEditor
 								AddControlPointTemplate(current_control_point);
 							}
 							current_control_point = new Hashtable();
-							current_control_point.Add("ControlPointName", info[2]);
+							current_control_point.Add("ControlPointName", args[2]);
 							// 1-based line of the create statement in the file.
-							current_control_point.Add("LineNumber", cLine);
-						} else if(info[0].ToLower() == "networkableinfo")   {
+							current_control_point.Add("LineNumber", line_num);
+						} else if(args[0].ToLower() == "networkableinfo")   {
 							// Hashtable.Add throws on a repeated key, and so does a keyword line
 							// before any create, since current_control_point is still null. The
 							// catch below drops such lines, so the first value for a key stays.
-							current_control_point.Add("networkableInfo", info[1]);
-						} else if(info[0].ToLower() == "setcontrolpointname") {
-							current_control_point.Add("setControlPointName", info[1]);
-						} else if(info[0].ToLower() == "radius")			  {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("radius", val); 
-						} else if(info[0].ToLower() == "team")                {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("team", val);
-						} else if(info[0].ToLower() == "spawngroupid")        {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("spawnGroupId", val);
-						} else if(info[0].ToLower() == "objectspawnerid")     {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("objectSpawnerId", val);
-						} else if(info[0].ToLower() == "areavalue")           {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("areaValue", val);
-						} else if(info[0].ToLower() == "timetogetcontrol")    {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("timeToGetControl", val);
-						} else if(info[0].ToLower() == "timetolosecontrol")   {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("timeToLoseControl", val);
-						} else if(info[0].ToLower() == "disableifenemyinsideradius") {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("disableIfEnemyInsideRadius", val);
-						} else if(info[0].ToLower() == "disablewhenlosingcontrol") {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("disableWhenLosingControl", val);
-						} else if(info[0].ToLower() == "losecontrolwhenenemyclose") {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("loseControlWhenEnemyClose", val);
-						} else if(info[0].ToLower() == "losecontrolwhennotclose") {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("loseControlWhenNotClose", val);
-						} else if(info[0].ToLower() == "unabletochangeteam")  {
-							int val = p.ParseInt(info[1]);
-							current_control_point.Add("unableToChangeTeam", val);
+							current_control_point.Add("networkableInfo", args[1]);
+						} else if(args[0].ToLower() == "setcontrolpointname") {
+							current_control_point.Add("setControlPointName", args[1]);
+						} else if(args[0].ToLower() == "radius")			  {
+							current_control_point.Add("radius", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "team")                {
+							current_control_point.Add("team", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "spawngroupid")        {
+							current_control_point.Add("spawnGroupId", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "objectspawnerid")     {
+							current_control_point.Add("objectSpawnerId", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "areavalue")           {
+							current_control_point.Add("areaValue", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "timetogetcontrol")    {
+							current_control_point.Add("timeToGetControl", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "timetolosecontrol")   {
+							current_control_point.Add("timeToLoseControl", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "disableifenemyinsideradius") {
+							current_control_point.Add("disableIfEnemyInsideRadius", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "disablewhenlosingcontrol") {
+							current_control_point.Add("disableWhenLosingControl", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "losecontrolwhenenemyclose") {
+							current_control_point.Add("loseControlWhenEnemyClose", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "losecontrolwhennotclose") {
+							current_control_point.Add("loseControlWhenNotClose", parser.ParseInt(args[1]));
+						} else if(args[0].ToLower() == "unabletochangeteam")  {
+							current_control_point.Add("unableToChangeTeam", parser.ParseInt(args[1]));
 						} else {
 							// Unrecognised keywords are kept as their raw string value under their
 							// own spelling.
-							current_control_point.Add(info[0], info[1]); 
+							current_control_point.Add(args[0], args[1]); 
 						}
 					}
 
 				} catch {}
 				// Counts every line, including skipped or failed ones, so LineNumber matches the
 				// file.
-				cLine++;
+				line_num++;
 			}
 			// The last block has no following create to close it.
 			if(current_control_point != null){ AddControlPointTemplate(current_control_point); }
-			m.Close();
+			template_file.Close();
 		}
 
 

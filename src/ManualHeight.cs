@@ -103,7 +103,7 @@ namespace HeightmapEditor
 			this.height_textbox.Size = new System.Drawing.Size(56, 20);
 			this.height_textbox.TabIndex = 0;
 			this.height_textbox.Text = "256";
-			this.height_textbox.Leave += new System.EventHandler(this.height_textbox_TextChanged);
+			this.height_textbox.Leave += new System.EventHandler(this.height_textbox_Leave);
 			// 
 			// label1
 			// 
@@ -141,7 +141,7 @@ namespace HeightmapEditor
 		/// Wired to Leave. It clamps the value to 0..256 and rewrites the text in the parser's
 		/// format.
 		/// </summary>
-		private void height_textbox_TextChanged(object sender, System.EventArgs e)
+		private void height_textbox_Leave(object sender, System.EventArgs e)
 		{
 			double height = parser.ParseDouble(height_textbox.Text, default_height);
 			if(height < 0)

@@ -14,7 +14,7 @@ namespace HeightmapEditor
 		{
 			if(m.Msg == 0x100) // WM_KEYDOWN
 			{
-				if(m.WParam.ToInt32() >= 37 && m.WParam.ToInt32() <= 40) // Key code arrow keys
+				if(m.WParam.ToInt32() >= (int)Keys.Left && m.WParam.ToInt32() <= (int)Keys.Down) // Key code arrow keys
 				{
 					return true;
 				}

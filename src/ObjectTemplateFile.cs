@@ -103,16 +103,15 @@ namespace HeightmapEditor
 		/// </summary>
 		public object Clone()
 		{
-			ObjectTemplateFile new_ob = new ObjectTemplateFile();
-			new_ob.filename = this.filename;
-			new_ob.objects = new ArrayList();
-			foreach(Hashtable o_file in this.objects)
+			ObjectTemplateFile copy = new ObjectTemplateFile();
+			copy.filename = this.filename;
+			copy.objects = new ArrayList();
+			foreach(Hashtable object_information in this.objects)
 			{
-				Hashtable o_file_2 = (Hashtable)o_file.Clone();
-				((ObjectTemplateFile)new_ob).objects.Add(o_file_2);
+				copy.objects.Add(object_information.Clone());
 			}
 
-			return new_ob;
+			return copy;
 		}
 
 		public int num_objects()

@@ -86,17 +86,17 @@ namespace HeightmapEditor
 						}
 						else if(args[0].ToLower() == "absoluteposition")
 						{
-							string[] args2 = args[1].Split("/".ToCharArray());
+							string[] components = args[1].Split("/".ToCharArray());
 							// With fewer than three parts the key stays unset, and AddObject fills
 							// in its default.
-							if(args2.Length >= 3)
+							if(components.Length >= 3)
 							{
 								Vector3 position = new Vector3();
 								try
 								{
-									position.X = parser.ParseFloat(args2[0]);
-									position.Y = parser.ParseFloat(args2[1]);
-									position.Z = parser.ParseFloat(args2[2]);
+									position.X = parser.ParseFloat(components[0]);
+									position.Y = parser.ParseFloat(components[1]);
+									position.Z = parser.ParseFloat(components[2]);
 								}
 								catch
 								{
@@ -110,48 +110,48 @@ namespace HeightmapEditor
 						}
 						else if(args[0].ToLower() == "rotation")
 						{
-							string[] args2 = args[1].Split("/".ToCharArray());
-							if(args2.Length >= 3)
+							string[] components = args[1].Split("/".ToCharArray());
+							if(components.Length >= 3)
 							{
-								Vector3 position = new Vector3();
+								Vector3 rotation = new Vector3();
 								try
 								{
-									position.X = parser.ParseFloat(args2[0]);
-									position.Y = parser.ParseFloat(args2[1]);
-									position.Z = parser.ParseFloat(args2[2]);
+									rotation.X = parser.ParseFloat(components[0]);
+									rotation.Y = parser.ParseFloat(components[1]);
+									rotation.Z = parser.ParseFloat(components[2]);
 								}
 								catch
 								{
-									position.X = 0;
-									position.Y = 0;
-									position.Z = 0;
+									rotation.X = 0;
+									rotation.Y = 0;
+									rotation.Z = 0;
 								}
 							
-								current_object.Add("rotation", position);
+								current_object.Add("rotation", rotation);
 							}
 						}
 						else if(args[0].ToLower() == "geometry.scale")
 						{
-							string[] args2 = args[1].Split("/".ToCharArray());
-							if(args2.Length >= 3)
+							string[] components = args[1].Split("/".ToCharArray());
+							if(components.Length >= 3)
 							{
-								Vector3 position = new Vector3();
+								Vector3 scale = new Vector3();
 								try
 								{
-									position.X = parser.ParseFloat(args2[0]);
-									position.Y = parser.ParseFloat(args2[1]);
-									position.Z = parser.ParseFloat(args2[2]);
+									scale.X = parser.ParseFloat(components[0]);
+									scale.Y = parser.ParseFloat(components[1]);
+									scale.Z = parser.ParseFloat(components[2]);
 								}
 								catch
 								{
 									// An unparseable scale falls back to 1/1/1, not 0, so the
 									// object stays visible.
-									position.X = 1;
-									position.Y = 1;
-									position.Z = 1;
+									scale.X = 1;
+									scale.Y = 1;
+									scale.Z = 1;
 								}
 							
-								current_object.Add("geometry.scale", position);
+								current_object.Add("geometry.scale", scale);
 							}
 						}
 						else if(args[0].ToLower() == "setteam")
@@ -211,16 +211,15 @@ namespace HeightmapEditor
 		/// </summary>
 		public object Clone()
 		{
-			ObjectsFile new_ob = new ObjectsFile();
-			new_ob.filename = this.filename;
-			new_ob.objects = new ArrayList();
-			foreach(Hashtable o_file in this.objects)
+			ObjectsFile copy = new ObjectsFile();
+			copy.filename = this.filename;
+			copy.objects = new ArrayList();
+			foreach(Hashtable object_information in this.objects)
 			{
-				Hashtable o_file_2 = (Hashtable)o_file.Clone();
-				((ObjectsFile)new_ob).objects.Add(o_file_2);
+				copy.objects.Add(object_information.Clone());
 			}
 
-			return new_ob;
+			return copy;
 		}
 
 		public int num_objects()
@@ -260,61 +259,61 @@ namespace HeightmapEditor
 				}
 				File.Copy(filename, filename + ".bak");
 			}
-			StreamWriter obj_w = new StreamWriter(filename, false);
+			StreamWriter writer = new StreamWriter(filename, false);
 			StringValueParser parser = new StringValueParser();
 
-			foreach(Hashtable obj_file in objects)
+			foreach(Hashtable object_information in objects)
 			{
-				if(obj_file.Contains("ObjectType"))
+				if(object_information.Contains("ObjectType"))
 				{
-					obj_w.WriteLine("rem *** " + (string)obj_file["ObjectType"] + " ***");
-					obj_w.WriteLine("Object.create " + (string)obj_file["ObjectType"]);
+					writer.WriteLine("rem *** " + (string)object_information["ObjectType"] + " ***");
+					writer.WriteLine("Object.create " + (string)object_information["ObjectType"]);
 				}
 
-				if(obj_file.Contains("absolutePosition"))
+				if(object_information.Contains("absolutePosition"))
 				{
-					Vector3 pos = (Vector3)obj_file["absolutePosition"];
-					obj_w.WriteLine("Object.absolutePosition " + parser.WriteValue(pos.X) + "/" + parser.WriteValue(pos.Y) + "/" + parser.WriteValue(pos.Z));
+					Vector3 pos = (Vector3)object_information["absolutePosition"];
+					writer.WriteLine("Object.absolutePosition " + parser.WriteValue(pos.X) + "/" + parser.WriteValue(pos.Y) + "/" + parser.WriteValue(pos.Z));
 				}
 				
 				// Control mode never writes rotation. A zero rotation is skipped except in
 				// FileEditor mode.
-				if(obj_file.Contains("rotation") && (mode != ObjectMode.Control))
+				if(object_information.Contains("rotation") && (mode != ObjectMode.Control))
 				{
-					Vector3 rot = (Vector3)obj_file["rotation"];
+					Vector3 rot = (Vector3)object_information["rotation"];
 					if(rot.X != 0 || rot.Y != 0 || rot.Z != 0 || (mode == ObjectMode.FileEditor))
 					{
-						obj_w.WriteLine("Object.rotation " + parser.WriteValue(rot.X) + "/" + parser.WriteValue(rot.Y) + "/" + parser.WriteValue(rot.Z));
+						writer.WriteLine("Object.rotation " + parser.WriteValue(rot.X) + "/" + parser.WriteValue(rot.Y) + "/" + parser.WriteValue(rot.Z));
 					}
 				}
 				
 				// Scale is skipped for Control, Spawn and Soldier, and whenever it is 1/1/1.
-				if(obj_file.Contains("geometry.scale") && (mode != ObjectMode.Control) && (mode != ObjectMode.Spawn) && (mode != ObjectMode.Soldier))
+				if(object_information.Contains("geometry.scale") && (mode != ObjectMode.Control) && (mode != ObjectMode.Spawn) && (mode != ObjectMode.Soldier))
 				{
-					Vector3 scale = (Vector3)obj_file["geometry.scale"];
+					Vector3 scale = (Vector3)object_information["geometry.scale"];
 					if(scale.X != 1 || scale.Y != 1 || scale.Z != 1)
 					{
-						obj_w.WriteLine("Object.geometry.scale " + parser.WriteValue(scale.X) + "/" + parser.WriteValue(scale.Y) + "/" + parser.WriteValue(scale.Z));
+						writer.WriteLine("Object.geometry.scale " + parser.WriteValue(scale.X) + "/" + parser.WriteValue(scale.Y) + "/" + parser.WriteValue(scale.Z));
 					}
 				}
 				
-				if(obj_file.Contains("setTeam"))
+				if(object_information.Contains("setTeam"))
 				{
-					int team = (int)obj_file["setTeam"];
-					obj_w.WriteLine("Object.setTeam " + team);
+					int team = (int)object_information["setTeam"];
+					writer.WriteLine("Object.setTeam " + team);
 				}
 				
-				if(obj_file.Contains("setOSId"))
+				if(object_information.Contains("setOSId"))
 				{
-					int os_id = (int)obj_file["setOSId"];
-					obj_w.WriteLine("Object.setOSId " + os_id);
+					int os_id = (int)object_information["setOSId"];
+					writer.WriteLine("Object.setOSId " + os_id);
 				}
 
 				// A blank line separates objects.
-				obj_w.WriteLine("");
+				writer.WriteLine("");
 			}
 
-			obj_w.Close();
+			writer.Close();
 
 			return true;
 		}
@@ -335,18 +334,15 @@ namespace HeightmapEditor
 
 				if(!object_information.Contains("absolutePosition"))
 				{
-					Vector3 pos = new Vector3(0, 0, 0);
-					object_information.Add("absolutePosition", pos);
+					object_information.Add("absolutePosition", new Vector3(0, 0, 0));
 				}
 				if(!object_information.Contains("rotation"))
 				{
-					Vector3 rot = new Vector3(0, 0, 0);
-					object_information.Add("rotation", rot);
+					object_information.Add("rotation", new Vector3(0, 0, 0));
 				}
 				if(!object_information.Contains("geometry.scale"))
 				{
-					Vector3 scale = new Vector3(1, 1, 1);
-					object_information.Add("geometry.scale", scale);
+					object_information.Add("geometry.scale", new Vector3(1, 1, 1));
 				}
 
 				objects.Add(object_information);

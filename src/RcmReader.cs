@@ -12,17 +12,17 @@ namespace HeightmapEditor {
 
 		// Read file contents in
 		public RcmReader(string rcm_filename){
-			StreamReader read = new StreamReader(rcm_filename);
-			string value;
-			while((value=read.ReadLine()) != null){
+			StreamReader reader = new StreamReader(rcm_filename);
+			string line;
+			while((line=reader.ReadLine()) != null){
 				// Only lines holding " = " after their first character are stored. Blank lines and
 				// all other lines are skipped.
-				if(value.IndexOf(" = ") > 0 && value.Length > 0){
-					string[] values = value.Split(new string[] { " = " }, 2, StringSplitOptions.None);
-					SetValue(values[0],values[1]);
+				if(line.IndexOf(" = ") > 0 && line.Length > 0){
+					string[] parts = line.Split(new string[] { " = " }, 2, StringSplitOptions.None);
+					SetValue(parts[0],parts[1]);
 				}
 			}
-			read.Close();
+			reader.Close();
 		}
 
 		public string GetValue(string key){
@@ -37,12 +37,12 @@ namespace HeightmapEditor {
 		/// <summary>
 		/// Keys are lowercased, so lookups ignore case. A repeated key keeps the last value read.
 		/// </summary>
-		public bool SetValue(string key, string data){
+		public bool SetValue(string key, string value){
 			key = key.ToLower();
-			if(this.data.ContainsKey(key)){
-				this.data[key] = data;
+			if(data.ContainsKey(key)){
+				data[key] = value;
 			}else{
-				this.data.Add(key,data);
+				data.Add(key,value);
 			}
 			return true;
 		}

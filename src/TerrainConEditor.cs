@@ -219,7 +219,7 @@ namespace HeightmapEditor
 			this.textbox_tex_y_offset.Size = new System.Drawing.Size(48, 20);
 			this.textbox_tex_y_offset.TabIndex = 6;
 			this.textbox_tex_y_offset.Text = "0";
-			this.textbox_tex_y_offset.Leave += new System.EventHandler(this.textbox_tex_y_offset_TextChanged);
+			this.textbox_tex_y_offset.Leave += new System.EventHandler(this.textbox_tex_y_offset_Leave);
 			// 
 			// textbox_tex_x_offset
 			// 
@@ -229,7 +229,7 @@ namespace HeightmapEditor
 			this.textbox_tex_x_offset.Size = new System.Drawing.Size(48, 20);
 			this.textbox_tex_x_offset.TabIndex = 5;
 			this.textbox_tex_x_offset.Text = "0";
-			this.textbox_tex_x_offset.Leave += new System.EventHandler(this.textbox_tex_x_offset_TextChanged);
+			this.textbox_tex_x_offset.Leave += new System.EventHandler(this.textbox_tex_x_offset_Leave);
 			// 
 			// label2
 			// 
@@ -271,7 +271,7 @@ namespace HeightmapEditor
 			this.textbox_seafloor.Size = new System.Drawing.Size(48, 20);
 			this.textbox_seafloor.TabIndex = 4;
 			this.textbox_seafloor.Text = "0";
-			this.textbox_seafloor.Leave += new System.EventHandler(this.textbox_seafloor_TextChanged);
+			this.textbox_seafloor.Leave += new System.EventHandler(this.textbox_seafloor_Leave);
 			// 
 			// label4
 			// 
@@ -290,7 +290,7 @@ namespace HeightmapEditor
 			this.textbox_water_height.Size = new System.Drawing.Size(48, 20);
 			this.textbox_water_height.TabIndex = 3;
 			this.textbox_water_height.Text = "0";
-			this.textbox_water_height.Leave += new System.EventHandler(this.textbox_water_height_TextChanged);
+			this.textbox_water_height.Leave += new System.EventHandler(this.textbox_water_height_Leave);
 			// 
 			// label3
 			// 
@@ -335,7 +335,7 @@ namespace HeightmapEditor
 			this.textbox_yscale.Size = new System.Drawing.Size(48, 20);
 			this.textbox_yscale.TabIndex = 1;
 			this.textbox_yscale.Text = "0";
-			this.textbox_yscale.Leave += new System.EventHandler(this.textbox_yscale_TextChanged);
+			this.textbox_yscale.Leave += new System.EventHandler(this.textbox_yscale_Leave);
 			// 
 			// label6
 			// 
@@ -405,7 +405,7 @@ namespace HeightmapEditor
 		/// loaded value. Out-of-range values are replaced by the bound. Anything else is rewritten
 		/// in the parser's format.
 		/// </summary>
-		private void textbox_yscale_TextChanged(object sender, System.EventArgs e) {
+		private void textbox_yscale_Leave(object sender, System.EventArgs e) {
 			double v = parser.ParseDouble(textbox_yscale.Text, default_yscale);
 			if(v < 0.01) {
 				textbox_yscale.Text = "0.01";
@@ -418,7 +418,7 @@ namespace HeightmapEditor
 			textbox_yscale.Text = parser.WriteValue(v);
 		}
 
-		private void textbox_water_height_TextChanged(object sender, System.EventArgs e) {
+		private void textbox_water_height_Leave(object sender, System.EventArgs e) {
 			double v = parser.ParseDouble(textbox_water_height.Text, default_water_height);
 			if(v < 0.0) {
 				textbox_water_height.Text = "0.0";
@@ -431,7 +431,7 @@ namespace HeightmapEditor
 			textbox_water_height.Text = parser.WriteValue(v);
 		}
 
-		private void textbox_seafloor_TextChanged(object sender, System.EventArgs e) {
+		private void textbox_seafloor_Leave(object sender, System.EventArgs e) {
 			double v = parser.ParseDouble(textbox_seafloor.Text, default_seafloor);
 			if(v < 0.0) {
 				textbox_seafloor.Text = "0.0";
@@ -448,30 +448,30 @@ namespace HeightmapEditor
 		/// Texture offsets use the same -16..16 bounds as the constructor. For example, "20"
 		/// becomes "16", and "abc" reverts to the loaded offset.
 		/// </summary>
-		private void textbox_tex_x_offset_TextChanged(object sender, System.EventArgs e) {
-			int i = parser.ParseInt(textbox_tex_x_offset.Text, default_x_offset);
-			if(i < -16) {
+		private void textbox_tex_x_offset_Leave(object sender, System.EventArgs e) {
+			int offset = parser.ParseInt(textbox_tex_x_offset.Text, default_x_offset);
+			if(offset < -16) {
 				textbox_tex_x_offset.Text = "-16";
 				return;
 			}
-			if(i > 16) {
+			if(offset > 16) {
 				textbox_tex_x_offset.Text = "16";
 				return;
 			}
-			textbox_tex_x_offset.Text = parser.WriteValue(i);
+			textbox_tex_x_offset.Text = parser.WriteValue(offset);
 		}
 		
-		private void textbox_tex_y_offset_TextChanged(object sender, System.EventArgs e) {
-			int i = parser.ParseInt(textbox_tex_y_offset.Text, default_y_offset);
-			if(i < -16) {
+		private void textbox_tex_y_offset_Leave(object sender, System.EventArgs e) {
+			int offset = parser.ParseInt(textbox_tex_y_offset.Text, default_y_offset);
+			if(offset < -16) {
 				textbox_tex_y_offset.Text = "-16";
 				return;
 			}
-			if(i > 16) {
+			if(offset > 16) {
 				textbox_tex_y_offset.Text = "16";
 				return;
 			}
-			textbox_tex_y_offset.Text = parser.WriteValue(i);
+			textbox_tex_y_offset.Text = parser.WriteValue(offset);
 		}
 
 		/// <summary>
