@@ -177,7 +177,7 @@ namespace HeightmapEditor
 			heightmap_width = width;
 			heightmap_height = height;
 
-			heightmap_data = new ushort[(uint)width, (uint)height];
+			heightmap_data = new ushort[width, height];
 
 			terrain_con = new BF1942ConManager();
 
@@ -244,7 +244,7 @@ namespace HeightmapEditor
 			returnValue.game_type = (string)this.game_type.Clone();
 			returnValue.falloff_factor = this.falloff_factor;
 
-			return (object)returnValue;
+			return returnValue;
 		}
 
 		//----------------------------------------------------------
@@ -264,9 +264,9 @@ namespace HeightmapEditor
 			// anything else throws before any state is changed.
 			if (file.Length != bytesInFile)
 			{
-				long l = file.Length;
+				long file_length = file.Length;
 				file.Close();
-				throw new Exception("File length is different than expected length (" + l.ToString() + " / " + 
+				throw new Exception("File length is different than expected length (" + file_length.ToString() + " / " + 
 					bytesInFile.ToString() + ") - This is an invalid BF1942 Heightmap File");
 			}
 
@@ -276,24 +276,24 @@ namespace HeightmapEditor
 			heightmap_width = width;
 			heightmap_height = height;
 
-			heightmap_data = new ushort[(uint)width, (uint)height];
+			heightmap_data = new ushort[width, height];
 
-			int currentWidth = 0;
-			int currentHeight = 0;
+			int column = 0;
+			int row = 0;
 			while (file.Position < file.Length)
 			{
 				// convert from intel format
-				int intel_high = file.ReadByte();
-				int intel_low = file.ReadByte();
+				int low_byte = file.ReadByte();
+				int high_byte = file.ReadByte();
 				// Each file row is stored mirrored in x: the first value of a row lands in column
 				// width-1. SaveHeightmap undoes this mirror so a load then save keeps the file
 				// order.
-				heightmap_data[width-currentWidth-1, currentHeight] = (ushort)(intel_high + (intel_low << 8));
+				heightmap_data[width-column-1, row] = (ushort)(low_byte + (high_byte << 8));
 
-				if (++currentWidth >= width)
+				if (++column >= width)
 				{
-					currentWidth = 0;
-					if (++currentHeight >= height) { break; }
+					column = 0;
+					if (++row >= height) { break; }
 				}
 			}
 
@@ -323,9 +323,9 @@ namespace HeightmapEditor
 			int bytesInFile = (width * height);
 			if (file.Length != bytesInFile)
 			{
-				long l = file.Length;
+				long file_length = file.Length;
 				file.Close();
-				throw new Exception("File length is different than expected length (" + l.ToString() + " / " + 
+				throw new Exception("File length is different than expected length (" + file_length.ToString() + " / " + 
 					bytesInFile.ToString() + ") - This is an invalid BF1942 Heightmap File");
 			}
 
@@ -335,21 +335,21 @@ namespace HeightmapEditor
 			heightmap_width = width;
 			heightmap_height = height;
 
-			heightmap_data = new ushort[(uint)width, (uint)height];
+			heightmap_data = new ushort[width, height];
 
-			int currentWidth = 0;
-			int currentHeight = 0;
+			int column = 0;
+			int row = 0;
 			while (file.Position < file.Length)
 			{
 				int eight_bit = file.ReadByte();
 				// Each 8-bit sample goes into the high byte, so 255 becomes 65280 and 1 becomes
 				// 256. The low byte is always zero.
-				heightmap_data[width-currentWidth-1, currentHeight] = (ushort)(eight_bit << 8);
+				heightmap_data[width-column-1, row] = (ushort)(eight_bit << 8);
 
-				if (++currentWidth >= width)
+				if (++column >= width)
 				{
-					currentWidth = 0;
-					if (++currentHeight >= height) { break; }
+					column = 0;
+					if (++row >= height) { break; }
 				}
 			}
 
@@ -407,14 +407,14 @@ namespace HeightmapEditor
 			StringValueParser values_parser = new StringValueParser();
 
 			// build the path to the terrain.con file
-			string con_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
+			string map_directory = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
 
 			// check if a terrain.con file exists
-			if (System.IO.File.Exists(con_file_pathname + @"\Init\Terrain.con")
+			if (System.IO.File.Exists(map_directory + @"\Init\Terrain.con")
 				&& !force_defaults)
 			{
 				// it does, load it and parse any special data for operations we need
-				terrain_con = new BF1942ConManager(con_file_pathname + @"\Init\Terrain.con");
+				terrain_con = new BF1942ConManager(map_directory + @"\Init\Terrain.con");
 
 				// parse details we need
 				if (terrain_con.Contains("GeometryTemplate.worldSize"))
@@ -489,12 +489,12 @@ namespace HeightmapEditor
 		private void LoadStaticObjects(string heightmap_filename)
 		{
 			// build the path to the objects file
-			string objects_file_pathname = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
+			string map_directory = heightmap_filename.Substring(0, heightmap_filename.LastIndexOfAny("\\/".ToCharArray()));
 			
 			// load up the static objects file
-			if (System.IO.File.Exists(objects_file_pathname + @"\staticobjects.con"))
+			if (System.IO.File.Exists(map_directory + @"\staticobjects.con"))
 			{
-				static_objects = new ObjectsFile(objects_file_pathname + @"\staticobjects.con");
+				static_objects = new ObjectsFile(map_directory + @"\staticobjects.con");
 			}
 			else
 			{
@@ -552,13 +552,13 @@ namespace HeightmapEditor
 			// the reverse of the read mapping in LoadBF1942Heightmap.
 			try
 			{
-				for (int width = 0; width < heightmap_height; width++)
+				for (int row = 0; row < heightmap_height; row++)
 				{
-					for (int height = 0; height < heightmap_width; height++)
+					for (int column = 0; column < heightmap_width; column++)
 					{
 						// write to intel format
-						file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] & 0xFF));
-						file.WriteByte((byte)(heightmap_data[heightmap_width-height-1, width] >> 8));
+						file.WriteByte((byte)(heightmap_data[heightmap_width-column-1, row] & 0xFF));
+						file.WriteByte((byte)(heightmap_data[heightmap_width-column-1, row] >> 8));
 					}
 				}
 			}
@@ -801,7 +801,7 @@ namespace HeightmapEditor
 		/// </summary>
 		public void smooth_area(int x, int y, int radius, int detail)
 		{
-			Vector2 oldxy = new Vector2();
+			Vector2 offset = new Vector2();
 
 			int tx_start = x - radius;
 			if (tx_start < 0) tx_start = 0;
@@ -817,10 +817,10 @@ namespace HeightmapEditor
 
 				for(int ty = ty_start; ty <= ty_end; ty++)
 				{
-					oldxy.X = tx - x;
-					oldxy.Y = ty - y;
+					offset.X = tx - x;
+					offset.Y = ty - y;
 
-					if (oldxy.Length() <= radius)
+					if (offset.Length() <= radius)
 					{
 						int amout = 0, num = 0;
 
@@ -859,9 +859,9 @@ namespace HeightmapEditor
 			// The area is stretched upward in proportion to each cell's position between the local
 			// min and max: the min gains nothing and the max gains the full amount. With min 100,
 			// max 300 and amount 50, a cell at 200 becomes 225.
-			Vector2 oldxy = new Vector2();
+			Vector2 offset = new Vector2();
 
-			ushort max = 0, min = 65535;
+			ushort max = 0, min = ushort.MaxValue;
 
 			int tx_start = x - radius;
 			if (tx_start < 0) tx_start = 0;
@@ -876,10 +876,10 @@ namespace HeightmapEditor
 			{
 				for(int ty = ty_start; ty <= ty_end; ty++)
 				{
-					oldxy.X = tx - x;
-					oldxy.Y = ty - y;
+					offset.X = tx - x;
+					offset.Y = ty - y;
 
-					if (oldxy.Length() <= radius)
+					if (offset.Length() <= radius)
 					{
 						if (heightmap_data[tx,ty] > max) max = heightmap_data[tx,ty];
 						if (heightmap_data[tx,ty] < min) min = heightmap_data[tx,ty];
@@ -897,17 +897,17 @@ namespace HeightmapEditor
 				{
 					for(int ty = ty_start; ty <= ty_end; ty++)
 					{
-						oldxy.X = tx - x;
-						oldxy.Y = ty - y;
+						offset.X = tx - x;
+						offset.Y = ty - y;
                         
-						if (oldxy.Length() <= radius)
+						if (offset.Length() <= radius)
 						{
-							float diff2 = (float)(heightmap_data[tx, ty] - min) / (float)(diff);
+							float fraction = (float)(heightmap_data[tx, ty] - min) / (float)(diff);
                             
-							int h = (int)(heightmap_data[tx, ty] + diff2 * ammount);
+							int h = (int)(heightmap_data[tx, ty] + fraction * ammount);
 							// Raising cells can pass the 16-bit range, so the result is clamped to
 							// 65535 before storing.
-							if (h > 65535) h = 65535;
+							if (h > ushort.MaxValue) h = ushort.MaxValue;
 							heightmap_data[tx, ty] = (ushort)h;
 						}
 					}
@@ -931,7 +931,7 @@ namespace HeightmapEditor
 		{
 			// This is the same proportional stretch as sharpen_area, using the min and max of the
 			// whole map. A flat map has diff 0 and stays unchanged.
-			ushort max = 0, min = 65535;
+			ushort max = 0, min = ushort.MaxValue;
 			for(int x = 0; x < this.Width; x++)
 			{
 				for(int y = 0; y < this.Height; y++)
@@ -949,10 +949,10 @@ namespace HeightmapEditor
 				{
 					for(int y = 0; y < this.Height; y++)
 					{
-						float diff2 = (float)(heightmap_data[x, y] - min) / (float)(diff);
+						float fraction = (float)(heightmap_data[x, y] - min) / (float)(diff);
 
-						int h = (int)(heightmap_data[x, y] + diff2 * ammount);
-						if (h > 65535) h = 65535;
+						int h = (int)(heightmap_data[x, y] + fraction * ammount);
+						if (h > ushort.MaxValue) h = ushort.MaxValue;
 						heightmap_data[x, y] = (ushort)h;
 					}
 				}
@@ -983,7 +983,7 @@ namespace HeightmapEditor
 		//--------------------
 		public void flatten_area(int x, int y, int radius, bool smooth)
 		{
-			Vector2 oldxy = new Vector2();
+			Vector2 offset = new Vector2();
 
 			// The centre uses the indexer's 1-based x mapping, but the fill and the smoothing then
 			// use the converted 0-based x. The centre's current height is sampled before any cell
@@ -1023,10 +1023,10 @@ namespace HeightmapEditor
 			{
 				for(int ty = ty_start; ty <= ty_end; ty++)
 				{
-					oldxy.X = tx - x;
-					oldxy.Y = ty - y;
+					offset.X = tx - x;
+					offset.Y = ty - y;
 
-					if (oldxy.Length() <= radius)
+					if (offset.Length() <= radius)
 					{
 						heightmap_data[tx, ty] = height;
 					}
@@ -1045,14 +1045,12 @@ namespace HeightmapEditor
 		//----------------------------------------------------------
 		private float distance_between_points(float x1, float y1, float x2, float y2)
 		{
-			float xx2, yy2;
+			float dx, dy;
 
-			xx2 = (float)(x2 - x1);
-			yy2 = (float)(y2 - y1);
+			dx = x2 - x1;
+			dy = y2 - y1;
 
-			float d = (float)(Math.Sqrt(Math.Pow(xx2, 2) + Math.Pow(yy2, 2)));
-
-			return d;
+			return (float)(Math.Sqrt(Math.Pow(dx, 2) + Math.Pow(dy, 2)));
 		}
 
 		//--------------------
@@ -1063,47 +1061,47 @@ namespace HeightmapEditor
 			// The rectangle between the two points, widened by radius/2 on a near-vertical or
 			// near-horizontal stroke, gets heights falling linearly from the higher endpoint to
 			// the lower.
-			Vector2 oldxy;
+			Vector2 offset;
 
-			int x_1, x_2, y_1, y_2;
+			int x_min, x_max, y_min, y_max;
 			if (x1 < x2)
 			{
-				x_1 = x1;
-				x_2 = x2;
+				x_min = x1;
+				x_max = x2;
 			}
 			else
 			{
-				x_1 = x2;
-				x_2 = x1;
+				x_min = x2;
+				x_max = x1;
 			}
 			
 			if (y1 < y2)
 			{
-				y_1 = y1;
-				y_2 = y2;
+				y_min = y1;
+				y_max = y2;
 			}
 			else
 			{
-				y_1 = y2;
-				y_2 = y1;
+				y_min = y2;
+				y_max = y1;
 			}
 
 			if (Math.Abs(x1 - x2) <= radius / 2)
 			{
-				x_1 -= radius / 2;
-				x_2 += radius / 2;
+				x_min -= radius / 2;
+				x_max += radius / 2;
 			}
 			else if (Math.Abs(y1 - y2) <= radius / 2)
 			{
-				y_1 -= radius / 2;
-				y_2 += radius / 2;
+				y_min -= radius / 2;
+				y_max += radius / 2;
 			}
 
 			// lock to inside the screen
-			if (x_1 < 0) x_1 = 0;
-			if (y_1 < 0) y_1 = 0;
-			if (x_2 > this.heightmap_width-1) x_2 = this.heightmap_width-1;
-			if (y_2 > this.heightmap_height-1) y_2 = this.heightmap_height-1;
+			if (x_min < 0) x_min = 0;
+			if (y_min < 0) y_min = 0;
+			if (x_max > this.heightmap_width-1) x_max = this.heightmap_width-1;
+			if (y_max > this.heightmap_height-1) y_max = this.heightmap_height-1;
 
 			int height;
 			int x_start, y_start;
@@ -1116,16 +1114,16 @@ namespace HeightmapEditor
 				x_start = x1; y_start = y1;
 				x_end = x2; y_end = y2;
 
-				height = (int)this.heightmap_data[x1, y1];
-				height_difference = (int)this.heightmap_data[x1, y1] - (int)this.heightmap_data[x2, y2];
+				height = this.heightmap_data[x1, y1];
+				height_difference = this.heightmap_data[x1, y1] - this.heightmap_data[x2, y2];
 			}
 			else
 			{
 				x_start = x2; y_start = y2;
 				x_end = x1; y_end = y1;
 
-				height = (int)this.heightmap_data[x2, y2];
-				height_difference = (int)this.heightmap_data[x2, y2] - (int)this.heightmap_data[x1, y1];
+				height = this.heightmap_data[x2, y2];
+				height_difference = this.heightmap_data[x2, y2] - this.heightmap_data[x1, y1];
 			}
 
 			Vector2 linetrace = new Vector2(x_start, y_start);
@@ -1145,7 +1143,7 @@ namespace HeightmapEditor
 				slope = ((float)(y_start-y_end) / (float)(x_start-x_end));
 			}
 
-			for(int x = x_1; x <= x_2; x++)
+			for(int x = x_min; x <= x_max; x++)
 			{
 				if (slope > 0)
 				{
@@ -1162,35 +1160,35 @@ namespace HeightmapEditor
 					linetrace.X = linetrace.X + 1;
 				}
 
-				for(int y = y_1; y <= y_2; y++)
+				for(int y = y_min; y <= y_max; y++)
 				{
 					// When the slope is zero every cell in the rectangle is written, not just the
 					// cells near the traced line.
 					if (distance_between_points(x, y, linetrace.X, linetrace.Y) <= radius || slope == 0)
 					{
-						oldxy.X = x_start - x;
-						oldxy.Y = y_start - y;
-						// k is clamped because cells past the lower endpoint would go below 0, and
+						offset.X = x_start - x;
+						offset.Y = y_start - y;
+						// new_height is clamped because cells past the lower endpoint would go below 0, and
 						// the ushort store would wrap.
-						int k = (int)(height - (oldxy.Length() / change_distance * height_difference));
+						int new_height = (int)(height - (offset.Length() / change_distance * height_difference));
 
-						if (k < 0)
+						if (new_height < 0)
 						{
-							k = 0;
+							new_height = 0;
 						}
-						else if (k > 65535)
+						else if (new_height > ushort.MaxValue)
 						{
-							k = 65535;
+							new_height = ushort.MaxValue;
 						}
 						
-						this.heightmap_data[x, y] = (ushort)k;
+						this.heightmap_data[x, y] = (ushort)new_height;
 					}
 				}
 			}
 
 			if (smooth)
 			{
-				smooth_area((x_1 + x_2) / 2, (y_1 + y_2) / 2, (int)distance_between_points(x_1, y_1, x_2, y_2) / 2 + 2);
+				smooth_area((x_min + x_max) / 2, (y_min + y_max) / 2, (int)distance_between_points(x_min, y_min, x_max, y_max) / 2 + 2);
 			}
 		}
 
@@ -1199,7 +1197,7 @@ namespace HeightmapEditor
 		//------------------------
 		public void set_height(int x, int y, ushort height, int radius, bool smooth)
 		{
-			Vector2 oldxy = new Vector2();
+			Vector2 offset = new Vector2();
 
 			// This maps the centre the same way as flatten_area, then writes a fixed height into
 			// the circular brush.
@@ -1235,10 +1233,10 @@ namespace HeightmapEditor
 			{
 				for(int ty = ty_start; ty <= ty_end; ty++)
 				{
-					oldxy.X = tx - x;
-					oldxy.Y = ty - y;
+					offset.X = tx - x;
+					offset.Y = ty - y;
 
-					if (oldxy.Length() <= radius)
+					if (offset.Length() <= radius)
 					{
 						heightmap_data[tx, ty] = height;
 					}
@@ -1277,7 +1275,7 @@ namespace HeightmapEditor
 		/// </summary>
 		private void change_area(int x, int y, int amount, int radius, bool rough, bool smooth)
 		{
-			Vector2 oldxy = new Vector2();
+			Vector2 offset = new Vector2();
 
 			x = (x-1) % this.Width;
 			if (x > heightmap_width - 1)
@@ -1311,10 +1309,10 @@ namespace HeightmapEditor
 			{
 				for(int ty = ty_start; ty <= ty_end; ty++)
 				{
-					oldxy.X = tx - x;
-					oldxy.Y = ty - y;
+					offset.X = tx - x;
+					offset.Y = ty - y;
 
-					float d = oldxy.Length();
+					float d = offset.Length();
 					if (d <= radius)
 					{
 						float falloff = 1.0f;
@@ -1388,7 +1386,7 @@ namespace HeightmapEditor
 		private ushort clamp_height(int height)
 		{
 			if (height < 0) height = 0;
-			if (height > 65535) height = 65535;
+			if (height > ushort.MaxValue) height = ushort.MaxValue;
 			return (ushort)height;
 		}
 

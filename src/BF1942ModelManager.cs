@@ -92,30 +92,30 @@ namespace HeightmapEditor
 	
 			Matrix rotation_matrix = GenerateRotationalMatrix(rotation);
 
-			Vector3 new_position = new Vector3( (((float)(worldsize - position.X) / worldsize) * width)*scale_factor,
-				( ((float)position.Z / worldsize) * height)*scale_factor,
-				((float)position.Y*zdelta_factor));
+			Vector3 new_position = new Vector3( (((worldsize - position.X) / worldsize) * width)*scale_factor,
+				( (position.Z / worldsize) * height)*scale_factor,
+				(position.Y*zdelta_factor));
 
 			cur_render_model.position = new_position;
 
-			Vector3 temp, tempn;
+			Vector3 vertex, normal;
 			for (int i = 0; i < cur_model.total_verts; i++)
 			{
-				temp = cur_model.vertices[i];
-				temp.X = temp.X*scale.Z;
-				temp.Y = temp.Y*scale.Y;
-				temp.Z = temp.Z*scale.X;
-				temp.TransformCoordinate(rotation_matrix);
-				temp = temp+new_position;
-				buffer_data[i].SetPosition(temp);
+				vertex = cur_model.vertices[i];
+				vertex.X = vertex.X*scale.Z;
+				vertex.Y = vertex.Y*scale.Y;
+				vertex.Z = vertex.Z*scale.X;
+				vertex.TransformCoordinate(rotation_matrix);
+				vertex = vertex+new_position;
+				buffer_data[i].SetPosition(vertex);
 
-				tempn = cur_model.normals[i];
-				tempn.X = tempn.X*scale.Z;
-				tempn.Y = tempn.Y*scale.Y;
-				tempn.Z = tempn.Z*scale.X;
-				tempn.Normalize();
-				tempn.TransformCoordinate(rotation_matrix);
-				buffer_data[i].SetNormal(tempn);
+				normal = cur_model.normals[i];
+				normal.X = normal.X*scale.Z;
+				normal.Y = normal.Y*scale.Y;
+				normal.Z = normal.Z*scale.X;
+				normal.Normalize();
+				normal.TransformCoordinate(rotation_matrix);
+				buffer_data[i].SetNormal(normal);
 
 				buffer_data[i].Tu = cur_model.texture_coordinates[i*2];
 				buffer_data[i].Tv = cur_model.texture_coordinates[i*2 + 1];
@@ -387,15 +387,15 @@ namespace HeightmapEditor
 
 				try
 				{
-					ulong header_number = reader.ReadUInt32();
+					ulong version = reader.ReadUInt32();
 
 					reader.BaseStream.Seek(4, SeekOrigin.Current);
 
-					if (header_number <= 10)
+					if (version <= 10)
 					{
 						reader.BaseStream.Seek(24, SeekOrigin.Current);
 					}
-					if (header_number == 10)
+					if (version == 10)
 					{
 						reader.BaseStream.Seek(1, SeekOrigin.Current);
 					}
@@ -405,7 +405,7 @@ namespace HeightmapEditor
 					{
 						return false;
 					}
-					for (int i = 0; i < (long)total_paths; i++)
+					for (int i = 0; i < total_paths; i++)
 					{
 						uint path_length = reader.ReadUInt32();
 						if (!Fits(reader, path_length, 1))
@@ -433,7 +433,7 @@ namespace HeightmapEditor
 						long index_total = 0;
 						long data_size = 0;
 
-						for (int j = 0; j < (long)total_segments; j++)
+						for (int j = 0; j < total_segments; j++)
 						{
 							BF1942ModelSegment new_model_segment = new BF1942ModelSegment();
 						
@@ -485,34 +485,34 @@ namespace HeightmapEditor
 						int current_vertex = 0;
 						int current_index = 0;
 
-						for (int j = 0; j < (long)total_segments; j++)
+						for (int j = 0; j < total_segments; j++)
 						{
 							BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[j];
-							int ax = worldsize / width / 2;
-							int start_index = current_vertex;
+							int half_cell_size = worldsize / width / 2;
+							int first_vertex = current_vertex;
 
 							for (int k = 0; k < cur_segment.vertex_count; k++)
 							{
 								// read vertex values (Y then Z then X?)
-								temp.Y = (float)reader.ReadSingle();
+								temp.Y = reader.ReadSingle();
 								temp.Y = temp.Y/worldsize*height*scale_factor;
-								temp.Z = (float)reader.ReadSingle();
-								temp.Z = (temp.Z*zdelta_factor/ax)*zdelta_factor;
-								temp.X = (float)reader.ReadSingle();
+								temp.Z = reader.ReadSingle();
+								temp.Z = (temp.Z*zdelta_factor/half_cell_size)*zdelta_factor;
+								temp.X = reader.ReadSingle();
 								temp.X = temp.X/worldsize*width*scale_factor;
 
 								new_model_data.vertices[current_vertex] = temp;
 
 								// read normal values
-								temp.Y = (float)reader.ReadSingle();
-								temp.Z = (float)reader.ReadSingle();
-								temp.X = (float)reader.ReadSingle();
+								temp.Y = reader.ReadSingle();
+								temp.Z = reader.ReadSingle();
+								temp.X = reader.ReadSingle();
 
 								new_model_data.normals[current_vertex] = temp;
 
 								// read texture coordinates
-								new_model_data.texture_coordinates[current_vertex*2] = (float)reader.ReadSingle();
-								new_model_data.texture_coordinates[current_vertex*2 + 1] = (float)reader.ReadSingle();
+								new_model_data.texture_coordinates[current_vertex*2] = reader.ReadSingle();
+								new_model_data.texture_coordinates[current_vertex*2 + 1] = reader.ReadSingle();
 
 								// if padded
 								if(cur_segment.byte_size==40)
@@ -525,7 +525,7 @@ namespace HeightmapEditor
 
 							for (int k = 0; k < cur_segment.index_count; k++)
 							{
-								int vertex_index = start_index + reader.ReadUInt16();
+								int vertex_index = first_vertex + reader.ReadUInt16();
 								if (vertex_index >= new_model_data.total_verts || vertex_index > ushort.MaxValue)
 								{
 									return false;
@@ -555,7 +555,7 @@ namespace HeightmapEditor
 			return count >= 0 && remaining >= 0 && count <= remaining / item_size;
 		}
 
-		private bool LoadResourceFile(ref BF1942ModelData model_data, string model_name)
+		private bool LoadResourceFile(ref BF1942ModelData new_model_data, string model_name)
 		{
 			string filename = model_directory + "/" + model_name + ".rs";
 
@@ -580,9 +580,9 @@ namespace HeightmapEditor
 							{
 								token = line_parts[1].Substring(1, line_parts[1].Length-2);
 								current_segment = -1;
-								for (int i = 0; i < model_data.segments.Count; i++)
+								for (int i = 0; i < new_model_data.segments.Count; i++)
 								{
-									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[i];
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[i];
 									if (cur_segment.name.ToLower() == token.ToLower())
 										current_segment = i;
 								}
@@ -597,36 +597,36 @@ namespace HeightmapEditor
 									texture = texture.Substring(2, texture.Length-4) + ".dds";
 									texture_manager.LoadTexture(texture);
 
-									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[current_segment];
 									cur_segment.texture_name = texture;
-									model_data.segments[current_segment] = cur_segment;
+									new_model_data.segments[current_segment] = cur_segment;
 								}
 							}
 							else if (line_parts[0].ToLower() == "transparent")
 							{
 								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
 								{
-									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[current_segment];
 									cur_segment.transparent = true;
-									model_data.segments[current_segment] = cur_segment;
+									new_model_data.segments[current_segment] = cur_segment;
 								}
 							}
 							else if (line_parts[0].ToLower() == "texturefade")
 							{
 								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
 								{
-									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[current_segment];
 									cur_segment.texturefade = true;
-									model_data.segments[current_segment] = cur_segment;
+									new_model_data.segments[current_segment] = cur_segment;
 								}
 							}
 							else if (line_parts[0].ToLower() == "twosided")
 							{
 								if (line_parts[1].ToLower() == "true;" && current_segment > -1)
 								{
-									BF1942ModelSegment cur_segment = (BF1942ModelSegment)model_data.segments[current_segment];
+									BF1942ModelSegment cur_segment = (BF1942ModelSegment)new_model_data.segments[current_segment];
 									cur_segment.twosided = true;
-									model_data.segments[current_segment] = cur_segment;
+									new_model_data.segments[current_segment] = cur_segment;
 								}
 							}
 						}
@@ -650,9 +650,8 @@ namespace HeightmapEditor
 			Quaternion rot_x = Quaternion.RotationYawPitchRoll(0, (float)(rotation.Z * Math.PI/180), 0);
 			Quaternion rot_y = Quaternion.RotationYawPitchRoll((float)(rotation.Y * Math.PI/180), 0, 0);
 			Quaternion rot_z = Quaternion.RotationYawPitchRoll(0, 0, (float)((rotation.X+90) * Math.PI/180));
-			Quaternion rot_matrix = rot_x*rot_y*rot_z;
-			Matrix return_matrix = Matrix.RotationQuaternion(rot_matrix);
-			return return_matrix;
+			Quaternion rotation_quaternion = rot_x*rot_y*rot_z;
+			return Matrix.RotationQuaternion(rotation_quaternion);
 		}
 	}
 

@@ -69,12 +69,12 @@ namespace HeightmapEditor
 
 					if(version <= 10)
 					{
-						bbox.point1 = (float)br.ReadSingle();
-						bbox.point2 = (float)br.ReadSingle();
-						bbox.point3 = (float)br.ReadSingle();
-						bbox.point4 = (float)br.ReadSingle();
-						bbox.point5 = (float)br.ReadSingle();
-						bbox.point6 = (float)br.ReadSingle();
+						bbox.point1 = br.ReadSingle();
+						bbox.point2 = br.ReadSingle();
+						bbox.point3 = br.ReadSingle();
+						bbox.point4 = br.ReadSingle();
+						bbox.point5 = br.ReadSingle();
+						bbox.point6 = br.ReadSingle();
 					}
 				}
 				finally

@@ -43,8 +43,8 @@ namespace HeightmapEditor
 			}
 			if(resources.Contains(filename) == false) {
 				// We have to load the file
-				Texture global_texture = TextureLoader.FromFile(rendering_device, base_directory + "\\" + filename);
-				resources.Add(filename, global_texture);
+				Texture texture = TextureLoader.FromFile(rendering_device, base_directory + "\\" + filename);
+				resources.Add(filename, texture);
 				return true;
 			}
 			return false;
