@@ -314,7 +314,7 @@ namespace HeightmapEditor {
 			// 
 			this.options_program.Index = 0;
 			this.options_program.Text = "Program Options";
-			this.options_program.Click += new System.EventHandler(this.options_options_Click);
+			this.options_program.Click += new System.EventHandler(this.options_program_Click);
 			// 
 			// options_menu_osd
 			// 

@@ -13,7 +13,7 @@ namespace HeightmapEditor
 		// the presentation parameters
 		private void UpdatePresentationParameters() {
 			present_parameters.Windowed					= true;
-			present_parameters.DeviceWindow				= (Control)this;
+			present_parameters.DeviceWindow				= this;
 			present_parameters.BackBufferCount			= 1;
 			present_parameters.BackBufferWidth			= this.ClientRectangle.Right - this.ClientRectangle.Left;
 			present_parameters.BackBufferHeight			= this.ClientRectangle.Bottom - this.ClientRectangle.Top;
@@ -211,9 +211,9 @@ namespace HeightmapEditor
 			}
 		}
 		private void UpdateWaterVertexBuffer() {
-			// Lock(0, 0) locks the whole six-vertex buffer. Every element is rewritten below, so
+			// Locking at offset 0 locks the whole six-vertex buffer. Every element is rewritten below, so
 			// no old content is left behind.
-			CustomVertex.PositionColoredTextured[] vertices = (CustomVertex.PositionColoredTextured[])water_vertex_buffer.Lock(0, 0);
+			CustomVertex.PositionColoredTextured[] vertices = (CustomVertex.PositionColoredTextured[])water_vertex_buffer.Lock(0, LockFlags.None);
 
 			// Each update moves the texture coordinates by 0.0002, which animates the water. After
 			// 5000 updates the value goes past 1 and wraps to 0. Because the texture tiles, the
@@ -274,9 +274,9 @@ namespace HeightmapEditor
             model_manager.RemoveAll();
 
 			num_static_detailed = 0;
-			num_spawn_triangles = 0;
-			num_soldier_triangles = 0;
-			num_control_triangles = 0;
+			num_spawn_boxes = 0;
+			num_soldier_boxes = 0;
+			num_control_boxes = 0;
 
 			if(map.total_objects() > 0) { // if the map object contains objects to render, create the data structure
 				if(display_static && map.num_static_objects() > 0) { // add static vertices
@@ -290,7 +290,7 @@ namespace HeightmapEditor
 					this.object_static_texture_index_buffer = new IndexBuffer[num_buffers];
 					this.object_static_indices = new short[num_buffers][];
 					this.object_static_texture_indices = new short[num_buffers][];
-					this.num_static_triangles = new int[num_buffers];
+					this.num_static_boxes = new int[num_buffers];
 
 					// set up the buffers
 					for(int i = 0; i < num_buffers; i++) {
@@ -303,7 +303,7 @@ namespace HeightmapEditor
 						this.object_static_texture_index_buffer[i] = new IndexBuffer(typeof(short), buffer_size * 6, this.rendering_device, Usage.WriteOnly, Pool.Default);
 						this.object_static_indices[i] = new short[buffer_size * 30];
 						this.object_static_texture_indices[i] = new short[buffer_size * 6];
-						this.num_static_triangles[i] = 0;
+						this.num_static_boxes[i] = 0;
 					}
 
 					UpdateStaticObjectsVertexBuffer();
@@ -412,16 +412,16 @@ namespace HeightmapEditor
 		/// </summary>
 		private void UpdateDetailStaticObjectsVertexBuffer(int object_id) {
 			if(display_static && map.num_static_objects() > 0) {
-				Hashtable h = (Hashtable)map.static_objects[object_id];
+				Hashtable h = map.static_objects[object_id];
 
 				if(h.Contains("vertex_buffer")) {
 					Vector3 pos = (Vector3)h["absolutePosition"];
 					Vector3 rotation = (Vector3)h["rotation"];
 					Vector3 scale = (Vector3)h["geometry.scale"];
 
-					int buffer = (int)h["vertex_buffer"];
+					int model_id = (int)h["vertex_buffer"];
 
-                    model_manager.UpdateModelVertexData(buffer, pos, rotation, scale);
+                    model_manager.UpdateModelVertexData(model_id, pos, rotation, scale);
 				}
 			}
 		}
@@ -437,13 +437,13 @@ namespace HeightmapEditor
 			short[] top_indices = new short[] { 4, 5, 6, 6, 5, 7 };
 
 			for(int i = 0; i < num_buffers; i++) {
-				num_static_triangles[i] = 0;
+				num_static_boxes[i] = 0;
 				int last_static_object = ((i + 1) * buffer_size);
 				if(last_static_object > map.num_static_objects())
 					last_static_object = map.num_static_objects();
 
 				for(int j = i * buffer_size; j < last_static_object; j++) {
-					Hashtable h = (Hashtable)map.static_objects[j];
+					Hashtable h = map.static_objects[j];
 
 					if(object_render_mode != 4 && model_manager.Contains((string)h["ObjectType"])) {
 						// The model's id lets UpdateDetailStaticObjectsVertexBuffer move it later.
@@ -453,10 +453,10 @@ namespace HeightmapEditor
 					else {
 						h.Remove("vertex_buffer");
 						for(int k = 0; k < 30; k++)
-							object_static_indices[i][num_static_triangles[i] * 30 + k] = (short)(num_static_triangles[i] * 8 + box_indices[k]);
+							object_static_indices[i][num_static_boxes[i] * 30 + k] = (short)(num_static_boxes[i] * 8 + box_indices[k]);
 						for(int k = 0; k < 6; k++)
-							object_static_texture_indices[i][num_static_triangles[i] * 6 + k] = (short)(num_static_triangles[i] * 8 + top_indices[k]);
-						num_static_triangles[i]++;
+							object_static_texture_indices[i][num_static_boxes[i] * 6 + k] = (short)(num_static_boxes[i] * 8 + top_indices[k]);
+						num_static_boxes[i]++;
 					}
 				}
 
@@ -471,7 +471,7 @@ namespace HeightmapEditor
 		/// count.
 		/// </summary>
 		private void UpdateDefaultStaticObjectsVertexBuffer(int buffer_id) {
-			CustomVertex.PositionColoredTextured[] vertices = (CustomVertex.PositionColoredTextured[])object_static_vertex_buffer[buffer_id].Lock(0, 0);
+			CustomVertex.PositionColoredTextured[] vertices = (CustomVertex.PositionColoredTextured[])object_static_vertex_buffer[buffer_id].Lock(0, LockFlags.None);
 
 			int current_vertex = 0;
 			int first_static_object = buffer_id * buffer_size;
@@ -480,7 +480,7 @@ namespace HeightmapEditor
 				last_static_object = map.num_static_objects();
 
 			for(int i = first_static_object; i < last_static_object; i++) {
-				Hashtable h = (Hashtable)map.static_objects[i];
+				Hashtable h = map.static_objects[i];
 
 				// A box is drawn when render mode 4 is on or when no model exists for the object
 				// type. Objects that get no box do not move current_vertex, so the boxes are
@@ -490,7 +490,7 @@ namespace HeightmapEditor
                     Vector3 rotation = (Vector3)h["rotation"];
                     Vector3 scale = (Vector3)h["geometry.scale"];
 
-					Matrix rotational = this.GenerateRotationalMatrix(rotation);
+					Matrix rotation_matrix = this.GenerateRotationalMatrix(rotation);
 
 					// Map X is mirrored (WorldSize - X) and converted to grid cells, then scaled.
 					// Map Z becomes screen Y and height Y becomes Z. With WorldSize 2048 and Width
@@ -498,30 +498,30 @@ namespace HeightmapEditor
 					Vector3 position = new Vector3(
 						(float)((map.WorldSize - pos.X) / map.WorldSize * map.Width) * scale_factor,
 						(float)(pos.Z / map.WorldSize * map.Height) * scale_factor,
-						(float)pos.Y * zdelta_factor);
+						pos.Y * zdelta_factor);
 
 					// Corners sit 0.15 × scale_factor from the center on each axis. They are
 					// rotated around the center before being moved to the position.
 					Vector3 temp = new Vector3(-0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex++].Color = System.Drawing.Color.Red.ToArgb();
 
 					temp = new Vector3(0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex++].Color = System.Drawing.Color.Red.ToArgb();
 
 					temp = new Vector3(-0.15f * scale_factor, 0.15f * scale_factor, -0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex++].Color = System.Drawing.Color.Red.ToArgb();
 
 					temp = new Vector3(0.15f * scale_factor, 0.15f * scale_factor, -0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex++].Color = System.Drawing.Color.Red.ToArgb();
@@ -529,7 +529,7 @@ namespace HeightmapEditor
 					// Only the four upper corners get texture coordinates, because the texture
 					// indices draw a single textured top face.
 					temp = new Vector3(-0.15f * scale_factor, -0.15f * scale_factor, 0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex].Tu = 0f;
@@ -537,7 +537,7 @@ namespace HeightmapEditor
 					vertices[current_vertex++].Color = Color.Red.ToArgb();
 
 					temp = new Vector3(0.15f * scale_factor, -0.15f * scale_factor, 0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex].Tu = 1f;
@@ -545,7 +545,7 @@ namespace HeightmapEditor
 					vertices[current_vertex++].Color = Color.Red.ToArgb();
 
 					temp = new Vector3(-0.15f * scale_factor, 0.15f * scale_factor, 0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex].Tu = 0f;
@@ -553,7 +553,7 @@ namespace HeightmapEditor
 					vertices[current_vertex++].Color = Color.Red.ToArgb();
 
 					temp = new Vector3(0.15f * scale_factor, 0.15f * scale_factor, 0.15f * scale_factor);
-					temp.TransformCoordinate(rotational);
+					temp.TransformCoordinate(rotation_matrix);
 					temp += position;
 					vertices[current_vertex].SetPosition(temp);
 					vertices[current_vertex].Tu = 1f;
@@ -570,8 +570,8 @@ namespace HeightmapEditor
         /// tall. They are not rotated, and their base sits at the object's height.
         /// </summary>
         private void UpdateControlObjectsVertexBuffer() {
-            num_control_triangles = 0;
-            CustomVertex.PositionColored[] vertices = (CustomVertex.PositionColored[])this.object_control_vertex_buffer.Lock(0, 0);
+            num_control_boxes = 0;
+            CustomVertex.PositionColored[] vertices = (CustomVertex.PositionColored[])this.object_control_vertex_buffer.Lock(0, LockFlags.None);
 
             int current_vertex = 0;
             int current_index = 0;
@@ -588,7 +588,7 @@ namespace HeightmapEditor
                 Vector3 position = new Vector3(
                     (float)((map.WorldSize - pos.X) / map.WorldSize * map.Width) * scale_factor,
                     (float)(pos.Z / map.WorldSize * map.Height) * scale_factor,
-                    (float)pos.Y * zdelta_factor);
+                    pos.Y * zdelta_factor);
 
                 Vector3 temp = new Vector3(-0.015f * scale_factor, -0.015f * scale_factor, 0.0f);
                 temp += position;
@@ -631,54 +631,54 @@ namespace HeightmapEditor
                 vertices[current_vertex++].Color = System.Drawing.Color.Blue.ToArgb();
 
                 // top quad
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 4);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 5);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 5);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 7);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 4);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 5);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 5);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 7);
 
                 // bottom quad
-                object_control_indices[current_index++] = (short)(this.num_control_triangles * 8);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 2);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 2);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 3);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
+                object_control_indices[current_index++] = (short)(this.num_control_boxes * 8);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 2);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 2);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 3);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
 
                 // east quad
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 5);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 7);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 3);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 7);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 5);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 7);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 3);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 7);
 
                 // west quad
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 4);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)(this.num_control_triangles * 8);
-                object_control_indices[current_index++] = (short)(this.num_control_triangles * 8);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 2);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 4);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)(this.num_control_boxes * 8);
+                object_control_indices[current_index++] = (short)(this.num_control_boxes * 8);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 2);
 
                 // north quad
-                object_control_indices[current_index++] = (short)(this.num_control_triangles * 8);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 4);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 4);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 1);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 5);
+                object_control_indices[current_index++] = (short)(this.num_control_boxes * 8);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 4);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 4);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 1);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 5);
 
                 // south quad
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 2);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 3);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 6);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 7);
-                object_control_indices[current_index++] = (short)((this.num_control_triangles * 8) + 3);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 2);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 3);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 6);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 7);
+                object_control_indices[current_index++] = (short)((this.num_control_boxes * 8) + 3);
 
-                num_control_triangles++;
+                num_control_boxes++;
             }
 
             // SetData uploads the whole index array, 36 entries for each control point. The array

@@ -125,10 +125,8 @@ namespace HeightmapEditor
 			{
 				for (int j = top; j <= bottom; j++)
 				{
-					// Integer division already floors for the non-negative i and j here, so
-					// Math.Floor has no effect. Cells 0..63 fall in chunk 0 and cells 64..127 in
-					// chunk 1.
-					terrain_vertex_buffer_updates[(int)Math.Floor((double)(i / 64)), (int)Math.Floor((double)(j / 64))] = true;
+					// Cells 0..63 fall in chunk 0 and cells 64..127 in chunk 1.
+					terrain_vertex_buffer_updates[i / 64, j / 64] = true;
 				}
 			}
 
@@ -196,9 +194,9 @@ namespace HeightmapEditor
 					// 256. With yScale 512, a height of 100 becomes 100 / 2 = 50. The result is
 					// clamped to the UInt16 range 0..65535 before the cast.
 					int new_height = (int)(dialog.TerrainHeight / (map.yScale / 256.0));
-					if (new_height >= 65535) //max value
+					if (new_height >= ushort.MaxValue) //max value
 					{
-						new_height = 65535;
+						new_height = ushort.MaxValue;
 					}
 					else if (new_height < 0) //min value
 					{
@@ -283,7 +281,7 @@ namespace HeightmapEditor
 		/// the user chooses in a dialog. Returns null when nothing is hit, when the dialog is
 		/// cancelled, or when there is no device.
 		/// </summary>
-		private int[] pick_closest_object(int screen_x, int screen_y, ObjectsFile objects, bool multiple_select)
+		private int[] pick_objects(int screen_x, int screen_y, ObjectsFile objects, bool multiple_select)
 		{
 			if (rendering_device != null)
 			{
@@ -387,39 +385,39 @@ namespace HeightmapEditor
 					//determine which object it is closest to
 					Vector2 delta = new Vector2();
 					// The camera position, in the scaled units of the object positions below.
-					Vector2 selected = new Vector2(position.X, position.Y);
-					float length = 0;
+					Vector2 camera_position = new Vector2(position.X, position.Y);
+					float best_distance = 0;
 					int best = -1;
 
 					foreach (int id in picked_objects)
 					{
-						Hashtable spawn = objects[id];
-						Vector3 absolutePosition = (Vector3)spawn["absolutePosition"];
+						Hashtable object_data = objects[id];
+						Vector3 absolutePosition = (Vector3)object_data["absolutePosition"];
 
 						//Y is swapped for Z (up on normal map is in Y not Z), absolutePosition is relative to the world center, position is the top left corner
 						delta = new Vector2((float)((map.WorldSize - absolutePosition.X) / map.WorldSize * map.Width) * scale_factor, (float)(absolutePosition.Z / map.WorldSize * map.Height) * scale_factor);
-						delta -= selected;
-						// A length of 0 marks "no candidate yet", so the first object always
+						delta -= camera_position;
+						// A best_distance of 0 marks "no candidate yet", so the first object always
 						// becomes best.
-						if (length == 0 || Math.Abs(delta.Length()) < length)
+						if (best_distance == 0 || Math.Abs(delta.Length()) < best_distance)
 						{
-							length = Math.Abs(delta.Length());
+							best_distance = Math.Abs(delta.Length());
 							best = id;
 						}
 					}
 
 					//retrieve the information (properties) for the selected object and display them
 					string displayed = "";
-					Hashtable spawn2 = objects[best];
-					Vector3 absolutePosition2 = (Vector3)spawn2["absolutePosition"];
-					Vector3 rotation2 = (Vector3)spawn2["rotation"];
-					Vector3 scale2 = (Vector3)spawn2["geometry.scale"];
+					Hashtable best_object = objects[best];
+					Vector3 best_position = (Vector3)best_object["absolutePosition"];
+					Vector3 best_rotation = (Vector3)best_object["rotation"];
+					Vector3 best_scale = (Vector3)best_object["geometry.scale"];
 
-					displayed += (string)spawn2["ObjectType"] + "\r\n";
-					displayed += "Position: " + parser.WriteValue(absolutePosition2.X) + " / " + parser.WriteValue(absolutePosition2.Y) + " / " + parser.WriteValue(absolutePosition2.Z) + "\r\n";
-					displayed += "Rotation: " + parser.WriteValue(rotation2.X) + " / " + parser.WriteValue(rotation2.Y) + " / " + parser.WriteValue(rotation2.Z) + "\r\n";
-					displayed += "Scale: " + parser.WriteValue(scale2.X) + " / " + parser.WriteValue(scale2.Y) + " / " + parser.WriteValue(scale2.Z) + "\r\n";
-					displayed += "Line Number: " + parser.WriteValue((int)spawn2["LineNumber"]) + "\r\n";
+					displayed += (string)best_object["ObjectType"] + "\r\n";
+					displayed += "Position: " + parser.WriteValue(best_position.X) + " / " + parser.WriteValue(best_position.Y) + " / " + parser.WriteValue(best_position.Z) + "\r\n";
+					displayed += "Rotation: " + parser.WriteValue(best_rotation.X) + " / " + parser.WriteValue(best_rotation.Y) + " / " + parser.WriteValue(best_rotation.Z) + "\r\n";
+					displayed += "Scale: " + parser.WriteValue(best_scale.X) + " / " + parser.WriteValue(best_scale.Y) + " / " + parser.WriteValue(best_scale.Z) + "\r\n";
+					displayed += "Line Number: " + parser.WriteValue((int)best_object["LineNumber"]) + "\r\n";
 
 					//update the osd
 					osd_object_update_time = DateTime.Now;
@@ -508,24 +506,24 @@ namespace HeightmapEditor
 				origin.Z = inverted_view.M43;
 
 				//check for intersections with the terrain
-				int x_start = (int)Math.Floor(position.X / scale_factor / 64.0f);
-				int y_start = (int)Math.Floor(position.Y / scale_factor / 64.0f);
-				int c_start_x = (x_start - lod_distance_1) * 64;
+				int camera_chunk_x = (int)Math.Floor(position.X / scale_factor / 64.0f);
+				int camera_chunk_y = (int)Math.Floor(position.Y / scale_factor / 64.0f);
+				int c_start_x = (camera_chunk_x - lod_distance_1) * 64;
 				if (c_start_x < 0)
 				{
 					c_start_x = 0;
 				}
-				int c_end_x = ((x_start + lod_distance_1 + 1) * 64);
+				int c_end_x = ((camera_chunk_x + lod_distance_1 + 1) * 64);
 				if (c_end_x > map.Width - 1)
 				{
 					c_end_x = map.Width - 1;
 				}
-				int c_start_y = (y_start - lod_distance_1) * 64;
+				int c_start_y = (camera_chunk_y - lod_distance_1) * 64;
 				if (c_start_y < 0)
 				{
 					c_start_y = 0;
 				}
-				int c_end_y = ((y_start + lod_distance_1 + 1) * 64);
+				int c_end_y = ((camera_chunk_y + lod_distance_1 + 1) * 64);
 				if (c_end_y > map.Height - 1)
 				{
 					c_end_y = map.Height - 1;
@@ -558,19 +556,19 @@ namespace HeightmapEditor
 				if (picked_triangles.Count > 0)
 				{
 					Vector2 delta = new Vector2();
-					Vector2 selected_vector = new Vector2((float)(position.X / scale_factor), (float)(position.Y / scale_factor));
-					float length = 0;
+					Vector2 camera_cell = new Vector2(position.X / scale_factor, position.Y / scale_factor);
+					float best_distance = 0;
 
 					foreach (System.Drawing.Point picked in picked_triangles)
 					{
 						delta.X = picked.X;
 						delta.Y = picked.Y;
-						delta -= selected_vector;
+						delta -= camera_cell;
 						// This is distance in the map plane from the camera, not distance along
 						// the ray, so a far hit can win over a nearer one.
-						if (length == 0 || Math.Abs(delta.Length()) < length)
+						if (best_distance == 0 || Math.Abs(delta.Length()) < best_distance)
 						{
-							length = Math.Abs(delta.Length());
+							best_distance = Math.Abs(delta.Length());
 							selected.X = picked.X;
 							selected.Y = picked.Y;
 						}
@@ -612,24 +610,24 @@ namespace HeightmapEditor
 				origin.Z = inverted_view.M43;
 
 				//check for intersections with the terrain
-				int x_start = (int)Math.Floor(position.X / scale_factor / 64.0f);
-				int y_start = (int)Math.Floor(position.Y / scale_factor / 64.0f);
-				int c_start_x = (x_start - lod_distance_1) * 64;
+				int camera_chunk_x = (int)Math.Floor(position.X / scale_factor / 64.0f);
+				int camera_chunk_y = (int)Math.Floor(position.Y / scale_factor / 64.0f);
+				int c_start_x = (camera_chunk_x - lod_distance_1) * 64;
 				if (c_start_x < 0)
 				{
 					c_start_x = 0;
 				}
-				int c_end_x = ((x_start + lod_distance_1 + 1) * 64);
+				int c_end_x = ((camera_chunk_x + lod_distance_1 + 1) * 64);
 				if (c_end_x > map.Width - 1)
 				{
 					c_end_x = map.Width - 1;
 				}
-				int c_start_y = (y_start - lod_distance_1) * 64;
+				int c_start_y = (camera_chunk_y - lod_distance_1) * 64;
 				if (c_start_y < 0)
 				{
 					c_start_y = 0;
 				}
-				int c_end_y = ((y_start + lod_distance_1 + 1) * 64);
+				int c_end_y = ((camera_chunk_y + lod_distance_1 + 1) * 64);
 				if (c_end_y > map.Height - 1)
 				{
 					c_end_y = map.Height - 1;
@@ -671,14 +669,14 @@ namespace HeightmapEditor
 			Vector3 edge2 = Vertex2 - Vertex0;
 			Vector3 pvec = Vector3.Cross(direction, edge2);
 			float det = Vector3.Dot(edge1, pvec);
-			Vector3 point;
+			Vector3 tvec;
 			if (det > 0)
 			{
-				point = origin - Vertex0;
+				tvec = origin - Vertex0;
 			}
 			else
 			{
-				point = Vertex0 - origin;
+				tvec = Vertex0 - origin;
 				det = -det;
 			}
 
@@ -688,13 +686,13 @@ namespace HeightmapEditor
 				return false;
 			}
 
-			float u = Vector3.Dot(point, pvec);
+			float u = Vector3.Dot(tvec, pvec);
 			if (u < 0.0f || u > det)
 			{
 				return false;
 			}
 
-			Vector3 qvec = Vector3.Cross(point, edge1);
+			Vector3 qvec = Vector3.Cross(tvec, edge1);
 			float v = Vector3.Dot(direction, qvec);
 			// The hit lies inside the triangle only while u ≥ 0, v ≥ 0 and u + v ≤ det, which is
 			// the scaled form of the barycentric bounds.

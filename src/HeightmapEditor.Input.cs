@@ -65,8 +65,7 @@ namespace HeightmapEditor
 						ArrayList selected = new ArrayList();
 						foreach(int i in object_selector)
 						{
-							Hashtable _temp = objects[i];
-							selected.Add(_temp);
+							selected.Add(objects[i]);
 						}
 
 						// Rows are collected first and each one's index is looked up again before
@@ -145,16 +144,16 @@ namespace HeightmapEditor
 					string info = "";
 					foreach(int i in object_selector)
 					{
-						Hashtable _temp = objects[i];
-						Vector3 position = (Vector3)(_temp["absolutePosition"]);
-						Vector3 rotation   = (Vector3)(_temp["rotation"]);
-						Vector3 scale	  = (Vector3)(_temp["geometry.scale"]);
+						Hashtable selected_object = objects[i];
+						Vector3 object_position = (Vector3)(selected_object["absolutePosition"]);
+						Vector3 rotation   = (Vector3)(selected_object["rotation"]);
+						Vector3 scale	  = (Vector3)(selected_object["geometry.scale"]);
 
-						info += (string)(_temp["ObjectType"])+"\r\n";
-						info += "Position: "+parser.WriteValue(position.X)+" / "+parser.WriteValue(position.Y)+" / "+parser.WriteValue(position.Z)+"\r\n";
+						info += (string)(selected_object["ObjectType"])+"\r\n";
+						info += "Position: "+parser.WriteValue(object_position.X)+" / "+parser.WriteValue(object_position.Y)+" / "+parser.WriteValue(object_position.Z)+"\r\n";
 						info += "Rotation: "+parser.WriteValue(rotation.X)+" / "+parser.WriteValue(rotation.Y)+" / "+parser.WriteValue(rotation.Z)+"\r\n";
 						info += "Scale: "+parser.WriteValue(scale.X)+" / "+parser.WriteValue(scale.Y)+" / "+parser.WriteValue(scale.Z)+"\r\n";
-						info += "Line Number: "+parser.WriteValue((int)_temp["LineNumber"])+"\r\n\r\n";
+						info += "Line Number: "+parser.WriteValue((int)selected_object["LineNumber"])+"\r\n\r\n";
 					}
 
 					osd_object_update_time = DateTime.Now;
@@ -170,10 +169,10 @@ namespace HeightmapEditor
 		{
 			if(MessageBox.Show("Are you sure you want to create a new map and erase ALL changed since last save?", "Are you sure?", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
-				LoadForm x = new LoadForm();
-				if(x.ShowDialog() == DialogResult.OK)
+				LoadForm load_form = new LoadForm();
+				if(load_form.ShowDialog() == DialogResult.OK)
 				{
-					CreateHeightmap(null, x.x_size, x.y_size, FileType.Raw16Bit);
+					CreateHeightmap(null, load_form.x_size, load_form.y_size, FileType.Raw16Bit);
 				}
 			}
 		}
@@ -204,11 +203,11 @@ namespace HeightmapEditor
 				{
 					//ignore
 				}
-				LoadForm x = new LoadForm(calculated_size);
-				if(x.ShowDialog() == DialogResult.OK)
+				LoadForm load_form = new LoadForm(calculated_size);
+				if(load_form.ShowDialog() == DialogResult.OK)
 				{
 					status_bar_status.Text = "Loading...";
-					CreateHeightmap(openFileDialog.FileName, x.x_size, x.y_size, FileType.Raw16Bit);
+					CreateHeightmap(openFileDialog.FileName, load_form.x_size, load_form.y_size, FileType.Raw16Bit);
 					status_bar_status.Text = "Ready";
 				}
 			}
@@ -770,9 +769,9 @@ namespace HeightmapEditor
 							{
 								// Converted back to a raw sample as Flatten does in edit_all_terrain.
 								int new_height = (int)(dialog.TerrainHeight / (map.yScale / 256.0));
-								if(new_height >= 65535)
+								if(new_height >= ushort.MaxValue)
 								{
-									new_height = 65535;
+									new_height = ushort.MaxValue;
 								}
 								else if(new_height < 0)
 								{
@@ -818,7 +817,7 @@ namespace HeightmapEditor
 					{
 						// With Control held the pick is added to the selection, else it replaces
 						// it; a click on nothing clears it.
-						int[] picked = pick_closest_object(e.X, e.Y, objects, true);
+						int[] picked = pick_objects(e.X, e.Y, objects, true);
 						if(picked == null || !control_pressed)
 						{
 							UnselectAllObjects(false);
@@ -936,21 +935,21 @@ namespace HeightmapEditor
 						// In vertex mode the vertical mouse travel since the last event, times 32
 						// (or 8 with Shift), raises or lowers the area. Moving the mouse up raises
 						// it. For example, 5 pixels up raises by 160.
-						int i=32;
+						int height_per_pixel=32;
 						if(shift_pressed)
 						{
-							i/= 4;
+							height_per_pixel/= 4;
 						}
 						int mouse_diff = e.Y-left_mouse_y;
 						if(mouse_diff<0)
 						{
 							// The cast to ushort wraps if the product exceeds 65535, which is a
 							// drag of over 2047 pixels at the factor of 32.
-							map.increase_area(selected_point.X, selected_point.Y, (ushort)(Math.Abs(mouse_diff)*i), radius_factor, auto_smooth);
+							map.increase_area(selected_point.X, selected_point.Y, (ushort)(Math.Abs(mouse_diff)*height_per_pixel), radius_factor, auto_smooth);
 						}
 						else
 						{
-							map.decrease_area(selected_point.X, selected_point.Y, (ushort)(mouse_diff*i), radius_factor, auto_smooth);
+							map.decrease_area(selected_point.X, selected_point.Y, (ushort)(mouse_diff*height_per_pixel), radius_factor, auto_smooth);
 						}
 						edit_set_buffer_updates(selected_point.X, selected_point.Y);
 					}
@@ -1150,8 +1149,7 @@ namespace HeightmapEditor
 							foreach(int i in object_selector)
 							{
 					
-								Hashtable _temp = map.static_objects[i];
-								if(_temp.Contains("vertex_buffer"))
+								if(map.static_objects[i].Contains("vertex_buffer"))
 								{
 									UpdateDetailStaticObjectsVertexBuffer(i);
 								}

@@ -329,7 +329,7 @@ namespace HeightmapEditor
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void options_options_Click(object sender, System.EventArgs e)
+		private void options_program_Click(object sender, System.EventArgs e)
 		{
 			// Display
 			Options o = new Options(this);

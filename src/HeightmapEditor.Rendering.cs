@@ -74,8 +74,8 @@ namespace HeightmapEditor
 			// Position divided by scale_factor gives a heightmap cell, and dividing by 64 gives
 			// the 64-cell terrain segment the camera is over. For example, X = 300 with
 			// scale_factor 1 gives segment 4.
-			int current_x = (int)Math.Floor((double)(this.position.X / scale_factor / 64.0));
-			int current_y = (int)Math.Floor((double)(this.position.Y / scale_factor / 64.0));
+			int current_x = (int)Math.Floor(this.position.X / scale_factor / 64.0);
+			int current_y = (int)Math.Floor(this.position.Y / scale_factor / 64.0);
 
 			// Index buffers depend on the camera's segment, so they are rebuilt only when the
 			// camera crosses into another segment, not every frame.
@@ -279,9 +279,8 @@ namespace HeightmapEditor
 				rendering_device.RenderState.FillMode = FillMode.WireFrame;
 
 				rendering_device.Indices = object_selector_index_buffer;
-				// Each selector box uses 8 vertices and 12 triangles, so
-				// num_object_selector_triangles counts boxes, not triangles.
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, this.num_object_selector_triangles * 8, 0, this.num_object_selector_triangles * 12);
+				// Each selector box uses 8 vertices and 12 triangles.
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, this.num_object_selector_boxes * 8, 0, this.num_object_selector_boxes * 12);
 			}
 
 			// render bf1942 objects
@@ -294,7 +293,7 @@ namespace HeightmapEditor
 
 				for (int i = 0; i < num_buffers; i++)
 				{
-					if (num_static_triangles[i] > 0)
+					if (num_static_boxes[i] > 0)
 					{
 						// render textured
 						rendering_device.SetStreamSource(0, object_static_vertex_buffer[i], 0, VertexInformation.GetFormatSize(VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1));
@@ -303,17 +302,17 @@ namespace HeightmapEditor
 						// Each static object has 8 vertices. Its textured index buffer holds 2
 						// triangles and its wireframe buffer holds 10, and both buffers share the
 						// same vertex buffer.
-						rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_static_triangles[i] * 8, 0, num_static_triangles[i] * 2);
+						rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_static_boxes[i] * 8, 0, num_static_boxes[i] * 2);
 
 						// render wireframe
 						rendering_device.Indices = object_static_index_buffer[i];
 						rendering_device.SetTexture(0, null);
-						rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_static_triangles[i] * 8, 0, num_static_triangles[i] * 10);
+						rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_static_boxes[i] * 8, 0, num_static_boxes[i] * 10);
 					}	
 				}
 			}
 
-			if ((num_control_triangles > 0) && (this.map.num_control_objects() > 0) && this.display_control)
+			if ((num_control_boxes > 0) && (this.map.num_control_objects() > 0) && this.display_control)
 			{
 				rendering_device.SetStreamSource(0, object_control_vertex_buffer, 0, VertexInformation.GetFormatSize(VertexFormats.Diffuse | VertexFormats.Position));
 				rendering_device.VertexFormat = VertexFormats.Diffuse | VertexFormats.Position;
@@ -322,10 +321,10 @@ namespace HeightmapEditor
 
 				rendering_device.Indices = object_control_index_buffer;
 				rendering_device.SetTexture(0, null);
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_control_triangles * 8, 0, num_control_triangles * 12);
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_control_boxes * 8, 0, num_control_boxes * 12);
 			}
 
-			if ((num_soldier_triangles > 0) && (this.map.num_soldier_objects() > 0) && this.display_spawns)
+			if ((num_soldier_boxes > 0) && (this.map.num_soldier_objects() > 0) && this.display_spawns)
 			{
 				rendering_device.SetStreamSource(0, object_soldier_vertex_buffer, 0, VertexInformation.GetFormatSize(VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1));
 				rendering_device.VertexFormat = VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1;
@@ -335,15 +334,15 @@ namespace HeightmapEditor
 				// render textured
 				rendering_device.Indices = object_soldier_texture_index_buffer;
 				rendering_device.SetTexture(0, object_texture);
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_soldier_triangles * 8, 0, num_soldier_triangles * 2);
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_soldier_boxes * 8, 0, num_soldier_boxes * 2);
 
 				// render wireframe
 				rendering_device.Indices = object_soldier_index_buffer;
 				rendering_device.SetTexture(0, null);
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_soldier_triangles * 8, 0, num_soldier_triangles * 10);
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_soldier_boxes * 8, 0, num_soldier_boxes * 10);
 			}
 
-			if ((num_spawn_triangles > 0) && (this.map.num_spawn_objects() > 0) && this.display_objects)
+			if ((num_spawn_boxes > 0) && (this.map.num_spawn_objects() > 0) && this.display_objects)
 			{
 				rendering_device.SetStreamSource(0, object_spawn_vertex_buffer, 0, VertexInformation.GetFormatSize(VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1));
 				rendering_device.VertexFormat = VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1;
@@ -353,12 +352,12 @@ namespace HeightmapEditor
 				// render textured
 				rendering_device.Indices = object_spawn_texture_index_buffer;
 				rendering_device.SetTexture(0, object_texture);
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_spawn_triangles * 8, 0, num_spawn_triangles * 2);
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_spawn_boxes * 8, 0, num_spawn_boxes * 2);
 
 				// render wireframe
 				rendering_device.Indices = object_spawn_index_buffer;
 				rendering_device.SetTexture(0, null);
-				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_spawn_triangles * 8, 0, num_spawn_triangles * 10);
+				rendering_device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num_spawn_boxes * 8, 0, num_spawn_boxes * 10);
 			}
 
 			// object_render_mode 1 draws solid models here and their transparent parts after the
@@ -611,8 +610,8 @@ namespace HeightmapEditor
 			else if (position.Y > (this.map.Height-1) * this.scale_factor) position.Y = (this.map.Height-1) * this.scale_factor;
 
 			position.Z += delta_z;
-			if (position.Z < (this.map[(int)Math.Floor((double)(position.X / scale_factor)) + 1, (int)Math.Floor((double)(position.Y / scale_factor))] + 1) * zdelta_factor) 
-				position.Z = (this.map[(int)Math.Floor((double)(position.X / scale_factor)) + 1, (int)Math.Floor((double)(position.Y / scale_factor))] + 1) * zdelta_factor;
+			if (position.Z < (this.map[(int)Math.Floor(position.X / scale_factor) + 1, (int)Math.Floor(position.Y / scale_factor)] + 1) * zdelta_factor) 
+				position.Z = (this.map[(int)Math.Floor(position.X / scale_factor) + 1, (int)Math.Floor(position.Y / scale_factor)] + 1) * zdelta_factor;
 			else if (position.Z > 1024 * zdelta_factor * this.map.yScale) position.Z = (float)(1024 * zdelta_factor * this.map.yScale);			
 		}
 
@@ -846,13 +845,12 @@ namespace HeightmapEditor
 
 		private float VectorXLength(float degrees)
 		{
-			// The constant is pi / 180, which converts degrees to radians.
-			return (float)Math.Cos(degrees * 0.017453292519943295);
+			return (float)Math.Cos(degrees * (Math.PI / 180));
 		}
 
 		private float VectorYLength(float degrees)
 		{
-			return (float)Math.Sin(degrees * 0.017453292519943295);
+			return (float)Math.Sin(degrees * (Math.PI / 180));
 		}
 
 		private Matrix GenerateRotationalMatrix(Vector3 rotation)
@@ -866,9 +864,7 @@ namespace HeightmapEditor
 			Quaternion rotation_quaternion = z * y * x ;
 
 			// create new rotational matrix
-			Matrix rotational_matrix = Matrix.RotationQuaternion(rotation_quaternion);
-
-			return rotational_matrix;
+			return Matrix.RotationQuaternion(rotation_quaternion);
 		}
 		
 		#endregion

@@ -18,23 +18,23 @@ namespace HeightmapEditor
         /// </summary>
         private void UpdateSoldierObjectsVertexBuffer()
         {
-            // The counter counts boxes, not triangles. Each pass multiplies it by 8 to get the
-            // box's first vertex, so it must start at zero before the loop.
-            num_soldier_triangles = 0;
-            // Locking with offset 0 and size 0 locks the whole buffer. It stays locked until the
+            // Each pass multiplies the counter by 8 to get the box's first vertex, so it must
+            // start at zero before the loop.
+            num_soldier_boxes = 0;
+            // Locking at offset 0 locks the whole buffer. It stays locked until the
             // Unlock at the end of the method.
             CustomVertex.PositionColoredTextured[] verts = (CustomVertex.PositionColoredTextured[])
-                object_soldier_vertex_buffer.Lock(0, 0);
-            // i walks vertices (8 per box), i2 walks side and bottom indices (30 per box), and i3
-            // walks top-face indices (6 per box).
-            int i=0, i2=0, i3=0;
+                object_soldier_vertex_buffer.Lock(0, LockFlags.None);
+            // current_vertex walks vertices (8 per box), current_index walks side and bottom
+            // indices (30 per box), and current_texture_index walks top-face indices (6 per box).
+            int current_vertex=0, current_index=0, current_texture_index=0;
             for (int z=0, num_objects=map.num_soldier_objects(); z<num_objects; ++z)
             {
-                Hashtable object_ = (Hashtable)map.spawn_objects[z];
+                Hashtable soldier_object = map.spawn_objects[z];
 
-                Vector3 position = (Vector3)object_["absolutePosition"];
+                Vector3 position = (Vector3)soldier_object["absolutePosition"];
 
-                Vector3 rotation = (Vector3)object_["rotation"];
+                Vector3 rotation = (Vector3)soldier_object["rotation"];
 
                 Matrix mat = GenerateRotationalMatrix(rotation);
 
@@ -44,7 +44,7 @@ namespace HeightmapEditor
                 Vector3 objpos = new Vector3(
                     (float)((map.WorldSize - position.X) / map.WorldSize * map.Width) * scale_factor,
                     (float)(position.Z / map.WorldSize * map.Height) * scale_factor,
-                    (float)position.Y * zdelta_factor
+                    position.Y * zdelta_factor
                     );
 
                 // Corner layout used by all index lists: bit 0 of the corner number means +x, bit
@@ -53,26 +53,26 @@ namespace HeightmapEditor
                 Vector3 vec = new Vector3(-0.1f*scale_factor, -0.1f*scale_factor, 0.0f);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(0.1f*scale_factor, -0.1f*scale_factor, 0.0f);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(-0.1f*scale_factor, 0.1f*scale_factor, 0.0f);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(0.1f*scale_factor, 0.1f*scale_factor, 0.0f);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 // Only the four top corners get texture coordinates, because only the top face is
                 // drawn through the textured index list. They map the top face to the full 0..1
@@ -80,90 +80,90 @@ namespace HeightmapEditor
                 vec = new Vector3(-0.1f*scale_factor, -0.1f*scale_factor, 1.5f*zdelta_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 0.0f;
-                verts[i].Tv = 0.0f;
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 0.0f;
+                verts[current_vertex].Tv = 0.0f;
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(0.1f*scale_factor, -0.1f*scale_factor, 1.5f*zdelta_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 1.0f;
-                verts[i].Tv = 0.0f;
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 1.0f;
+                verts[current_vertex].Tv = 0.0f;
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(-0.1f*scale_factor, 0.1f*scale_factor, 1.5f*zdelta_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 0.0f;
-                verts[i].Tv = 1.0f;
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 0.0f;
+                verts[current_vertex].Tv = 1.0f;
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 vec = new Vector3(0.1f*scale_factor, 0.1f*scale_factor, 1.5f*zdelta_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 1.0f;
-                verts[i].Tv = 1.0f;
-                verts[i++].Color = Color.Yellow.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 1.0f;
+                verts[current_vertex].Tv = 1.0f;
+                verts[current_vertex++].Color = Color.Yellow.ToArgb();
 
                 
                 // Texture only the top of the box
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+4);
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+5);
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+5);
-                object_soldier_texture_indices[i3++] = (short)(num_soldier_triangles*8+7);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+4);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+5);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+5);
+                object_soldier_texture_indices[current_texture_index++] = (short)(num_soldier_boxes*8+7);
 
                 // Bottom face as two triangles. The top face is left out here because the texture
                 // index list draws it.
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+0);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+2);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+2);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+3);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+0);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+2);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+2);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+3);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
 
                 // The four side faces follow: +x, -x, -y, then +y. Each is two triangles sharing
                 // an edge. The winding matches the bottom face so all faces cull the same way.
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+5);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+7);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+3);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+7);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+5);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+7);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+3);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+7);
 
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+4);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+0);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+0);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+2);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+4);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+0);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+0);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+2);
 
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+0);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+4);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+4);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+1);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+5);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+0);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+4);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+4);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+1);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+5);
 
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+2);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+3);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+6);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+7);
-                object_soldier_indices[i2++] = (short)(num_soldier_triangles*8+3);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+2);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+3);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+6);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+7);
+                object_soldier_indices[current_index++] = (short)(num_soldier_boxes*8+3);
 
                 // Index values are short, so the box base n*8+7 must stay within 32767.
-                ++num_soldier_triangles;
+                ++num_soldier_boxes;
             }
-            // An offset of 0 and flags of 0 upload the whole array, including entries left over
+            // An offset of 0 and no flags upload the whole array, including entries left over
             // from an earlier, larger fill.
-            object_soldier_index_buffer.SetData(object_soldier_indices, 0, 0);
-            object_soldier_texture_index_buffer.SetData(object_soldier_texture_indices, 0, 0);
+            object_soldier_index_buffer.SetData(object_soldier_indices, 0, LockFlags.None);
+            object_soldier_texture_index_buffer.SetData(object_soldier_texture_indices, 0, LockFlags.None);
             // Unlock only after all vertices are written; the locked array is the buffer's memory.
             object_soldier_vertex_buffer.Unlock();
         }
@@ -176,17 +176,17 @@ namespace HeightmapEditor
         private void UpdateSpawnObjectsVertexBuffer()
         {
             // Box counter; each box uses 8 consecutive vertices starting at counter*8.
-            num_spawn_triangles = 0;
+            num_spawn_boxes = 0;
             CustomVertex.PositionColoredTextured[] verts = (CustomVertex.PositionColoredTextured[])
-                object_spawn_vertex_buffer.Lock(0, 0);
-            int i=0, i2=0, i3=0;
+                object_spawn_vertex_buffer.Lock(0, LockFlags.None);
+            int current_vertex=0, current_index=0, current_texture_index=0;
             for (int z=0, num_objects=map.num_spawn_objects(); z<num_objects; ++z)
             {
-                Hashtable object_ = (Hashtable)map.object_objects[z];
+                Hashtable spawn_object = map.object_objects[z];
                 
-                Vector3 position = (Vector3)object_["absolutePosition"];
+                Vector3 position = (Vector3)spawn_object["absolutePosition"];
 
-                Vector3 rotation = (Vector3)object_["rotation"];
+                Vector3 rotation = (Vector3)spawn_object["rotation"];
 
                 Matrix mat = GenerateRotationalMatrix(rotation);
 
@@ -195,118 +195,118 @@ namespace HeightmapEditor
                 Vector3 objpos = new Vector3(
                     (float)((map.WorldSize - position.X) / map.WorldSize * map.Width) * scale_factor,
                     (float)(position.Z / map.WorldSize * map.Height) * scale_factor,
-                    (float)position.Y * zdelta_factor
+                    position.Y * zdelta_factor
                     );
 
                 Vector3 vec = new Vector3(-0.25f*scale_factor, -0.25f*scale_factor, -0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(0.25f*scale_factor, -0.25f*scale_factor, -0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(-0.25f*scale_factor, 0.25f*scale_factor, -0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(0.25f*scale_factor, 0.25f*scale_factor, -0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 // Top corners 4-7 carry texture coordinates for the separately drawn top face.
                 vec = new Vector3(-0.25f*scale_factor, -0.25f*scale_factor, 0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 0.0f;
-                verts[i].Tv = 0.0f;
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 0.0f;
+                verts[current_vertex].Tv = 0.0f;
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(0.25f*scale_factor, -0.25f*scale_factor, 0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 1.0f;
-                verts[i].Tv = 0.0f;
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 1.0f;
+                verts[current_vertex].Tv = 0.0f;
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(-0.25f*scale_factor, 0.25f*scale_factor, 0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 0.0f;
-                verts[i].Tv = 1.0f;
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 0.0f;
+                verts[current_vertex].Tv = 1.0f;
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
                 vec = new Vector3(0.25f*scale_factor, 0.25f*scale_factor, 0.1f*scale_factor);
                 vec.TransformCoordinate(mat);
                 vec += objpos;
-                verts[i].SetPosition(vec);
-                verts[i].Tu = 1.0f;
-                verts[i].Tv = 1.0f;
-                verts[i++].Color = Color.Green.ToArgb();
+                verts[current_vertex].SetPosition(vec);
+                verts[current_vertex].Tu = 1.0f;
+                verts[current_vertex].Tv = 1.0f;
+                verts[current_vertex++].Color = Color.Green.ToArgb();
 
 
                 
                 // Texture only the top of the box
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+4);
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+5);
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+5);
-                object_spawn_texture_indices[i3++] = (short)(num_spawn_triangles*8+7);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+4);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+5);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+5);
+                object_spawn_texture_indices[current_texture_index++] = (short)(num_spawn_boxes*8+7);
 
                 // Bottom face, then the four sides, using the same corner numbering as the soldier
                 // boxes.
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+0);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+2);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+2);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+3);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+0);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+2);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+2);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+3);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
 
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+5);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+7);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+3);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+7);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+5);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+7);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+3);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+7);
 
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+4);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+0);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+0);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+2);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+4);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+0);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+0);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+2);
 
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+0);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+4);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+4);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+1);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+5);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+0);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+4);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+4);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+1);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+5);
 
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+2);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+3);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+6);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+7);
-                object_spawn_indices[i2++] = (short)(num_spawn_triangles*8+3);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+2);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+3);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+6);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+7);
+                object_spawn_indices[current_index++] = (short)(num_spawn_boxes*8+3);
 
-                ++num_spawn_triangles;
+                ++num_spawn_boxes;
             }
             // Both index arrays are uploaded whole before the vertex buffer is unlocked.
-            object_spawn_index_buffer.SetData(object_spawn_indices, 0, 0);
-            object_spawn_texture_index_buffer.SetData(object_spawn_texture_indices, 0, 0);
+            object_spawn_index_buffer.SetData(object_spawn_indices, 0, LockFlags.None);
+            object_spawn_texture_index_buffer.SetData(object_spawn_texture_indices, 0, LockFlags.None);
             object_spawn_vertex_buffer.Unlock();
         }
 

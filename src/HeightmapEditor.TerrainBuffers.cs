@@ -18,33 +18,33 @@ namespace HeightmapEditor
 			// Nothing is locked or written when the selection is empty, so the previous box
 			// geometry stays in both buffers.
 			if (object_selector.Count > 0) {
-				CustomVertex.PositionColored[] d3dv = (CustomVertex.PositionColored[])object_selector_vertex_buffer.Lock(0, 0);
+				CustomVertex.PositionColored[] d3dv = (CustomVertex.PositionColored[])object_selector_vertex_buffer.Lock(0, LockFlags.None);
 
-				int vertex = 0, index = 0, color = 0;
-				num_object_selector_triangles = 0;
+				int vertex = 0, index = 0;
+				num_object_selector_boxes = 0;
 
 				ObjectsFile objects_file = new ObjectsFile();
-				int test = 0;
+				int box_color = 0;
 				// Each object mode picks the objects file the selection indices refer to and a box
 				// color. Soldier boxes are drawn black and all others white.
 				if (current_object_mode == ObjectMode.Static) {
 					objects_file = map.static_objects;
-					test = Color.White.ToArgb();
+					box_color = Color.White.ToArgb();
 				} else if (current_object_mode == ObjectMode.Spawn) {
 					objects_file = map.object_objects;
-					test = Color.White.ToArgb();
+					box_color = Color.White.ToArgb();
 				} else if (current_object_mode == ObjectMode.Soldier) {
 					objects_file = map.spawn_objects;
-					test = Color.Black.ToArgb();
+					box_color = Color.Black.ToArgb();
 				} else if (current_object_mode == ObjectMode.Control) {
 					objects_file = map.control_objects;
-					test = Color.White.ToArgb();
+					box_color = Color.White.ToArgb();
 				}
 
 				// Each index in object_selector is looked up in the chosen file. Each box it
 				// produces takes 8 vertices and 36 indices.
-				foreach (int index1 in object_selector) {
-					Hashtable hash_obj = objects_file[index1];
+				foreach (int object_id in object_selector) {
+					Hashtable hash_obj = objects_file[object_id];
 
 					// center point
 					Vector3 point = (Vector3)hash_obj["absolutePosition"];
@@ -56,7 +56,7 @@ namespace HeightmapEditor
 					// mirrored, world Z becomes render Y and world height becomes render Z.
 					// Example: WorldSize 2048, Width 1024 and X 512 give (2048 - 512) / 2048 *
 					// 1024 = 768 grid units, which is then multiplied by scale_factor.
-					Vector3 real_point = new Vector3((float)((map.WorldSize - point.X) / map.WorldSize * map.Width) * scale_factor, (float)(point.Z / map.WorldSize * map.Height) * scale_factor, (float)point.Y * zdelta_factor);
+					Vector3 real_point = new Vector3((float)((map.WorldSize - point.X) / map.WorldSize * map.Width) * scale_factor, (float)(point.Z / map.WorldSize * map.Height) * scale_factor, point.Y * zdelta_factor);
 
 					// The box corners are built around the origin, rotated, and only then moved to
 					// real_point. If the order is swapped, the box rotates about the map origin
@@ -79,16 +79,16 @@ namespace HeightmapEditor
 						if (!object_bbdata.Contains((string)hash_obj["ObjectType"])) continue;
 						// The bounding box extents are scaled by the object's scale and converted
 						// from world units to grid units, the same way real_point is.
-						object_bbox temp = object_bbdata[(string)hash_obj["ObjectType"]];
+						object_bbox bbox = object_bbdata[(string)hash_obj["ObjectType"]];
 
-						point1 = new Vector3(temp.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point2 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point3 = new Vector3(temp.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point4 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point5 = new Vector3(temp.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point6 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point7 = new Vector3(temp.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
-						point8 = new Vector3(temp.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, temp.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, temp.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point1 = new Vector3(bbox.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point2 = new Vector3(bbox.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point3 = new Vector3(bbox.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point4 = new Vector3(bbox.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point2 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point5 = new Vector3(bbox.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point6 = new Vector3(bbox.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point4 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point7 = new Vector3(bbox.point6 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
+						point8 = new Vector3(bbox.point3 * scale.Z / map.WorldSize * map.Width * scale_factor, bbox.point1 * scale.Y / map.WorldSize * map.Height * scale_factor, bbox.point5 * scale.X * zdelta_factor / (map.WorldSize / map.Width / 2) * zdelta_factor);
 					} else if (current_object_mode == ObjectMode.Static) {
 						point4 = new Vector3(-0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
 						point3 = new Vector3(0.15f * scale_factor, -0.15f * scale_factor, -0.15f * scale_factor);
@@ -131,7 +131,7 @@ namespace HeightmapEditor
 						point5 = new Vector3(0.25f * scale_factor, 0.25f * scale_factor, 0.1f * scale_factor);
 					} else {
 						// Selection entries in any other mode add no vertices or indices and do
-						// not advance num_object_selector_triangles.
+						// not advance num_object_selector_boxes.
 						continue;
 					}
 					
@@ -157,68 +157,67 @@ namespace HeightmapEditor
 					// refers to: slot 0 holds point4, slot 3 holds point1, slot 4 holds point8 and
 					// slot 7 holds point5.
 					d3dv[vertex].SetPosition(point4);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point3);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point2);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point1);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point8);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point7);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point6);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 					d3dv[vertex].SetPosition(point5);
-					d3dv[vertex++].Color = test;
+					d3dv[vertex++].Color = box_color;
 
-					// Despite its name, num_object_selector_triangles counts boxes. The first
-					// vertex of box n is at slot n * 8. These 36 indices form 12 triangles, two
+					// The first vertex of box n is at slot n * 8. These 36 indices form 12 triangles, two
 					// for each face. The offsets are cast to short, so every slot must stay within
 					// the short range.
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 4); //0
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 5); //1
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 5); //1
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 7); //3
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 0); //4
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 2); //6
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 2); //6
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 3); //7
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 5); //1
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 7); //3
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 3); //7
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 7); //3
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 4); //0
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 0); //4
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 0); //4
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 2); //6
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 0); //4
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 4); //0
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 4); //0
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 1); //5
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 5); //1
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 2); //6
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 3); //7
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 6); //2
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 7); //3
-					object_selector_indices[index++] = (short)(num_object_selector_triangles * 8 + 3); //7
-					num_object_selector_triangles++;
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 4); //0
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 5); //1
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 5); //1
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 7); //3
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 0); //4
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 2); //6
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 2); //6
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 3); //7
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 5); //1
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 7); //3
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 3); //7
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 7); //3
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 4); //0
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 0); //4
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 0); //4
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 2); //6
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 0); //4
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 4); //0
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 4); //0
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 1); //5
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 5); //1
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 2); //6
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 3); //7
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 6); //2
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 7); //3
+					object_selector_indices[index++] = (short)(num_object_selector_boxes * 8 + 3); //7
+					num_object_selector_boxes++;
 				}
 				// The whole index array is uploaded, including entries left over from a previously
-				// larger selection. Only the part covered by num_object_selector_triangles is
+				// larger selection. Only the part covered by num_object_selector_boxes is
 				// meant to be drawn.
-				object_selector_index_buffer.SetData(object_selector_indices, 0, 0);
+				object_selector_index_buffer.SetData(object_selector_indices, 0, LockFlags.None);
 				object_selector_vertex_buffer.Unlock();
 			}
 		}
@@ -243,11 +242,11 @@ namespace HeightmapEditor
 			// DateTime ticks are 100 ns, so 10,000,000 ticks make one second and
 			// selector_visible_time is in seconds. Once that time has passed, the buffer is no
 			// longer rewritten.
-			if (((DateTime.Now.Ticks - selector_update_time.Ticks) < selector_visible_time * 10000000)) {
-				CustomVertex.PositionColored[] d3dv = (CustomVertex.PositionColored[])selector_vertex_buffer.Lock(0, 0);
+			if (((DateTime.Now.Ticks - selector_update_time.Ticks) < selector_visible_time * TimeSpan.TicksPerSecond)) {
+				CustomVertex.PositionColored[] d3dv = (CustomVertex.PositionColored[])selector_vertex_buffer.Lock(0, LockFlags.None);
 
 				// percentage runs from 0 to 1 over the visible time.
-				float percentage = ((DateTime.Now.Ticks - selector_update_time.Ticks)) / ((float)selector_visible_time * 10000000);
+				float percentage = ((DateTime.Now.Ticks - selector_update_time.Ticks)) / ((float)selector_visible_time * TimeSpan.TicksPerSecond);
 				float alpha = 0;
 
 				// The marker stays fully opaque for the first half of the time.
@@ -263,22 +262,22 @@ namespace HeightmapEditor
 					alpha = 255 - (alpha * 255);
 				}
 
-				int test = Color.FromArgb((int)alpha, (int)Color.White.R, (int)Color.White.G, (int)Color.White.B).ToArgb();
+				int marker_color = Color.FromArgb((int)alpha, Color.White.R, Color.White.G, Color.White.B).ToArgb();
 
 				// The square is half a grid cell wide, centred on the selected point and lifted
 				// 0.1 height units above the terrain there so it is not hidden by the surface.
 				d3dv[0].SetPosition(new Vector3((selector_x - 0.25f) * scale_factor, (selector_y - 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[0].Color = test;
+				d3dv[0].Color = marker_color;
 				d3dv[1].SetPosition(new Vector3((selector_x + 0.25f) * scale_factor, (selector_y - 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[1].Color = test;
+				d3dv[1].Color = marker_color;
 				d3dv[2].SetPosition(new Vector3((selector_x - 0.25f) * scale_factor, (selector_y + 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[2].Color = test;
+				d3dv[2].Color = marker_color;
 				d3dv[3].SetPosition(new Vector3((selector_x - 0.25f) * scale_factor, (selector_y + 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[3].Color = test;
+				d3dv[3].Color = marker_color;
 				d3dv[4].SetPosition(new Vector3((selector_x + 0.25f) * scale_factor, (selector_y - 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[4].Color = test;
+				d3dv[4].Color = marker_color;
 				d3dv[5].SetPosition(new Vector3((selector_x + 0.25f) * scale_factor, (selector_y + 0.25f) * scale_factor, (map[selector_x, selector_y] + 0.1f) * zdelta_factor));
-				d3dv[5].Color = test;
+				d3dv[5].Color = marker_color;
 
 				selector_vertex_buffer.Unlock();
 			}
@@ -300,15 +299,15 @@ namespace HeightmapEditor
 					// next tile. A tile on the last row or column has only 64 because the map ends
 					// there. Example: 65 * 65 = 4225 vertices and 64 * 64 * 6 = 24576 indices,
 					// which is still inside the short range.
-					int test = 65, test2 = 65;
+					int size_x = 65, size_y = 65;
 					if (i == map.NumTextureSegments - 1)
-						test = 64;
+						size_x = 64;
 					if (j == map.NumTextureSegments - 1)
-						test2 = 64;
+						size_y = 64;
 
-					terrain_vertex_buffer[i, j] = new VertexBuffer(typeof(terrain_vertex_data), (test) * (test2), this.rendering_device, Usage.WriteOnly, terrain_vertex_data.Format, Pool.Default);
-					terrain_index_buffer[i, j] = new IndexBuffer(typeof(System.Int16), ((test) - 1) * ((test2) - 1) * 6, this.rendering_device, Usage.WriteOnly, Pool.Default);
-					indices[i, j] = new short[((test) - 1) * ((test2) - 1) * 6];
+					terrain_vertex_buffer[i, j] = new VertexBuffer(typeof(terrain_vertex_data), (size_x) * (size_y), this.rendering_device, Usage.WriteOnly, terrain_vertex_data.Format, Pool.Default);
+					terrain_index_buffer[i, j] = new IndexBuffer(typeof(System.Int16), ((size_x) - 1) * ((size_y) - 1) * 6, this.rendering_device, Usage.WriteOnly, Pool.Default);
+					indices[i, j] = new short[((size_x) - 1) * ((size_y) - 1) * 6];
 				}
 			}
 
@@ -345,7 +344,7 @@ namespace HeightmapEditor
 					// Only tiles whose flag is set are rewritten unless update_all is true. The
 					// flag is cleared once the tile is written.
 					if (update_all || terrain_vertex_buffer_updates[i, j]) {
-						terrain_vertex_data[] d3dv = (terrain_vertex_data[])terrain_vertex_buffer[i, j].Lock(0, 0);
+						terrain_vertex_data[] d3dv = (terrain_vertex_data[])terrain_vertex_buffer[i, j].Lock(0, LockFlags.None);
 						int count = 0;
                         int startX = (i * 64);
                         int endX = (i + 1) * 64;
@@ -489,7 +488,7 @@ namespace HeightmapEditor
 
                     // This runs for every tile on every call, so index data always follows the
                     // latest LOD choice.
-                    terrain_index_buffer[i, j].SetData(indices[i, j], 0, 0);
+                    terrain_index_buffer[i, j].SetData(indices[i, j], 0, LockFlags.None);
 				}
 			}
 		}
@@ -497,10 +496,10 @@ namespace HeightmapEditor
 		private void SetupMatrices() {
 			// The look target is the camera position plus a direction built from the two viewport
 			// vectors. Z is the up axis, matching the terrain heights stored in Z.
-			Vector3 diff = new Vector3(VectorXLength(viewport_vertical) * VectorXLength(viewport_horizontal), VectorXLength(viewport_vertical) * VectorYLength(viewport_horizontal), VectorYLength(viewport_vertical));
-			diff.Add(position);
+			Vector3 look_target = new Vector3(VectorXLength(viewport_vertical) * VectorXLength(viewport_horizontal), VectorXLength(viewport_vertical) * VectorYLength(viewport_horizontal), VectorYLength(viewport_vertical));
+			look_target.Add(position);
             
-			rendering_device.Transform.View = Matrix.LookAtLH(position, diff, new Vector3(0, 0, 1));
+			rendering_device.Transform.View = Matrix.LookAtLH(position, look_target, new Vector3(0, 0, 1));
             
 			// This uses a 45 degree field of view, a fixed 4:3 aspect ratio and a near plane at 1.
 			// Anything beyond clipping_range is cut off.

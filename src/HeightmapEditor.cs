@@ -199,7 +199,7 @@ namespace HeightmapEditor {
         /// </summary>
         private IndexBuffer[] object_static_index_buffer, object_static_texture_index_buffer;
         private short[][] object_static_indices, object_static_texture_indices;
-        private int[] num_static_triangles;
+        private int[] num_static_boxes;
         /// <summary>
         /// Holds a count of static models, separate from the length of the per-model arrays above.
         /// </summary>
@@ -208,17 +208,17 @@ namespace HeightmapEditor {
         private VertexBuffer object_spawn_vertex_buffer;
         private IndexBuffer object_spawn_index_buffer, object_spawn_texture_index_buffer;
         private short[] object_spawn_indices, object_spawn_texture_indices;
-        private int num_spawn_triangles;
+        private int num_spawn_boxes;
             // CONTROL POINTS
         private VertexBuffer object_control_vertex_buffer;
         private IndexBuffer object_control_index_buffer;
         private short[] object_control_indices;
-        private int num_control_triangles;
+        private int num_control_boxes;
             // SOLDIER OBJECTS
         private VertexBuffer object_soldier_vertex_buffer;
         private IndexBuffer object_soldier_index_buffer, object_soldier_texture_index_buffer;
         private short[] object_soldier_indices, object_soldier_texture_indices;
-        private int num_soldier_triangles;
+        private int num_soldier_boxes;
 
         private int object_render_mode;
         private BF1942ModelManager model_manager;
@@ -349,7 +349,7 @@ namespace HeightmapEditor {
         private VertexBuffer object_selector_vertex_buffer;
         private IndexBuffer object_selector_index_buffer;
         private short[] object_selector_indices;
-        private int num_object_selector_triangles;
+        private int num_object_selector_boxes;
         /// <summary>
         /// The id of the object that a clone action copies.
         /// </summary>

@@ -233,7 +233,7 @@ namespace HeightmapEditor.Tests
 					OpenMap(e);
 					// None: every cell of the brush gets the full amount.
 					Editor.Answer(Editor.Combo("falloff_combo", 0));
-					e.Click("options_options_Click");
+					e.Click("options_program_Click");
 					Point at = Aim(e, 128, 128);
 					Point cell = Cell(e, at);
 

@@ -95,7 +95,7 @@ namespace HeightmapEditor.Tests
 						e.Click("options_menu_objects_" + kinds[i] + "_Click");
 						Assert.NotNull(e.Get(buffers[i]));
 					}
-					Assert.Equal(2, ((int[])e.Get("num_static_triangles"))[0]);
+					Assert.Equal(2, ((int[])e.Get("num_static_boxes"))[0]);
 				}
 			});
 		}
@@ -171,7 +171,7 @@ namespace HeightmapEditor.Tests
 					Assert.Equal("soldierA", e.Map.spawn_objects[1]["ObjectType"]);
 					Assert.Equal(new Vector3(2048 - 100 * 8, 50, 100 * 8), Value(e.Map.spawn_objects, 1, "absolutePosition"));
 					Assert.NotNull(e.Get("object_soldier_vertex_buffer"));
-					Assert.Equal(2, (int)e.Get("num_soldier_triangles"));
+					Assert.Equal(2, (int)e.Get("num_soldier_boxes"));
 
 					e.Click("file_menu_save_Click");
 					string[] saved = File.ReadAllLines(Path.Combine(dir, "conquest", "soldierspawns.con"));
@@ -207,7 +207,7 @@ namespace HeightmapEditor.Tests
 					Assert.Equal("house", e.Map.static_objects[2]["ObjectType"]);
 					Assert.Equal(new Vector3(0, 90, 0), Value(e.Map.static_objects, 2, "rotation"));
 					Assert.Equal(new Vector3(2048 - 110 * 8, 50, 800), Value(e.Map.static_objects, 3, "absolutePosition"));
-					Assert.Equal(4, ((int[])e.Get("num_static_triangles"))[0]);
+					Assert.Equal(4, ((int[])e.Get("num_static_boxes"))[0]);
 
 					e.Click("edit_menu_undo_Click");
 					Assert.Equal(3, e.Map.num_static_objects());
@@ -418,7 +418,7 @@ namespace HeightmapEditor.Tests
 						Assert.Equal(0, e.Map.static_objects[0]["vertex_buffer"]);
 						Assert.False(e.Map.static_objects[1].Contains("vertex_buffer"));
 						Assert.Equal(1, (int)e.Get("num_static_detailed"));
-						Assert.Equal(1, ((int[])e.Get("num_static_triangles"))[0]);
+						Assert.Equal(1, ((int[])e.Get("num_static_boxes"))[0]);
 						// the model's normals stay unit directions where it stands
 						object manager = e.Get("model_manager");
 						ArrayList models = (ArrayList)manager.GetType().GetField("render_models", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
@@ -428,10 +428,10 @@ namespace HeightmapEditor.Tests
 
 						// Mode 4 draws every object as a box.
 						Editor.Answer(Editor.Combo("object_mode_combo", 3));
-						e.Click("options_options_Click");
+						e.Click("options_program_Click");
 						Assert.False(e.Map.static_objects[0].Contains("vertex_buffer"));
 						Assert.Equal(0, (int)e.Get("num_static_detailed"));
-						Assert.Equal(2, ((int[])e.Get("num_static_triangles"))[0]);
+						Assert.Equal(2, ((int[])e.Get("num_static_boxes"))[0]);
 						short[] box = ((short[][])e.Get("object_static_indices"))[0];
 						short[] top = ((short[][])e.Get("object_static_texture_indices"))[0];
 						// The second box's indices start at its eighth vertex.
@@ -440,7 +440,7 @@ namespace HeightmapEditor.Tests
 						e.Call("Render");
 
 						Editor.Answer(Editor.Combo("object_mode_combo", 1));
-						e.Click("options_options_Click");
+						e.Click("options_program_Click");
 						Assert.Equal(1, (int)e.Get("num_static_detailed"));
 						e.Call("Render");
 					}
