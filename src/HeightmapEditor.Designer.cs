@@ -20,7 +20,7 @@ namespace HeightmapEditor {
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(HeightmapEditor));
 			this.status_bar = new System.Windows.Forms.StatusBar();
 			this.status_bar_status = new System.Windows.Forms.StatusBarPanel();
-			this.MenuManager = new System.Windows.Forms.MainMenu();
+			this.main_menu = new System.Windows.Forms.MainMenu();
 			this.file_menu = new System.Windows.Forms.MenuItem();
 			this.file_menu_new = new System.Windows.Forms.MenuItem();
 			this.file_menu_open = new System.Windows.Forms.MenuItem();
@@ -161,9 +161,9 @@ namespace HeightmapEditor {
 			this.status_bar_status.Text = "Ready";
 			this.status_bar_status.Width = 276;
 			// 
-			// MenuManager
+			// main_menu
 			// 
-			this.MenuManager.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.main_menu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						this.file_menu,
 																						this.edit_menu,
 																						this.options_menu,
@@ -1015,7 +1015,7 @@ namespace HeightmapEditor {
 																		  this.status_bar,
 																		  this.toolbar});
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-			this.Menu = this.MenuManager;
+			this.Menu = this.main_menu;
 			this.Name = "HeightmapEditor";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "Battlefield 1942 Map Editor";

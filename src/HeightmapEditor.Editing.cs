@@ -712,13 +712,13 @@ namespace HeightmapEditor
 		private bool is_clicked_object(ObjectMode mode, ObjectsFile objects, int object_id, Vector3 origin, Vector3 direction)
 		{
 			//first retrieve the x,y,z world coordinates of the selected object
-			Hashtable spawn = objects[object_id];
-			Vector3 absolute_position = (Vector3)spawn["absolutePosition"];
-			Vector3 rotation = (Vector3)spawn["rotation"];
-			Vector3 scale = (Vector3)spawn["geometry.scale"];
+			Hashtable object_data = objects[object_id];
+			Vector3 absolute_position = (Vector3)object_data["absolutePosition"];
+			Vector3 rotation = (Vector3)object_data["rotation"];
+			Vector3 scale = (Vector3)object_data["geometry.scale"];
 			// Uses the same world-to-map mapping as the distance code: X is flipped, Z becomes map
 			// Y, and world Y becomes height scaled by zdelta_factor.
-			Vector3 position = new Vector3((float)((map.WorldSize - absolute_position.X) / map.WorldSize * map.Width) * scale_factor, (float)((absolute_position.Z) / map.WorldSize * map.Height) * scale_factor, ((float)absolute_position.Y) * zdelta_factor);
+			Vector3 position = new Vector3((float)((map.WorldSize - absolute_position.X) / map.WorldSize * map.Width) * scale_factor, (float)((absolute_position.Z) / map.WorldSize * map.Height) * scale_factor, absolute_position.Y * zdelta_factor);
 
 			Matrix rotation_matrix = GenerateRotationalMatrix(rotation);
 
@@ -733,11 +733,11 @@ namespace HeightmapEditor
 
 			// The model's own bounding box is used only when object_render_mode is not 4, the mode
 			// is Objects and a model for the type is loaded. Otherwise fixed boxes follow.
-			if ((object_render_mode != 4) && (mode == ObjectMode.Static) && (model_manager.Contains((string)spawn["ObjectType"])))
+			if ((object_render_mode != 4) && (mode == ObjectMode.Static) && (model_manager.Contains((string)object_data["ObjectType"])))
 			{
-				if (object_bbdata.Contains((string)spawn["ObjectType"]))
+				if (object_bbdata.Contains((string)object_data["ObjectType"]))
 				{
-					object_bbox data = object_bbdata[(string)spawn["ObjectType"]];
+					object_bbox data = object_bbdata[(string)object_data["ObjectType"]];
 
 					// point3 and point6 bound map X and come from scale.Z; point1 and point4 bound
 					// map Y and come from scale.Y; point2 and point5 bound height and come from

@@ -25,7 +25,7 @@ namespace HeightmapEditor {
 
         private System.Windows.Forms.StatusBar status_bar;
         private System.Windows.Forms.StatusBarPanel status_bar_status;
-        private System.Windows.Forms.MainMenu MenuManager;
+        private System.Windows.Forms.MainMenu main_menu;
         private System.Windows.Forms.MenuItem file_menu;
         private System.Windows.Forms.MenuItem file_menu_new;
         private System.Windows.Forms.MenuItem file_menu_open;
